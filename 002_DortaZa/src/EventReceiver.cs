@@ -1,0 +1,41 @@
+namespace DortaZa
+{
+    using System;
+    using Android.App;
+    using Android.Content;
+
+    [BroadcastReceiver]
+    public class EventReceiver : BroadcastReceiver
+    {
+        private readonly EventCallback OnReceiveNotification;
+        private readonly Activity _CurrentActivity;
+        public override void OnReceive(Context context, Intent intent)
+        {
+
+            Intent nIntent = intent;
+
+            // The extra is written into the received intent itself, so the callback sees the
+            // receiver's name under "formName".
+            nIntent.PutExtra("formName", this.ToString());
+            try
+            {
+                // Without an activity and a callback the broadcast is dropped; the callback runs
+                // later on the UI thread, not inside this call.
+                if (_CurrentActivity != null && OnReceiveNotification != null)
+                    _CurrentActivity.RunOnUiThread(() => OnReceiveNotification?.Invoke(nIntent));
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+    }
+
+    public class GlobalEventReceiver
+    {
+        public virtual void OnGlobalEventReceived(Context context, Intent intent)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+
+#if __UNIFIED__
+using Android.App;
+using Android.Widget;
+using Android.OS;
+#else
+using Android.App;
+using Android.Widget;
+using Android.OS;
+#endif
+
+namespace DortaZa
+{
+	/// <summary>
+	///  A base Activity class with a ListView Control initialized with an Adapter object.
+	/// </summary>
+	public class ListViewActivity : Android.App.Activity
+	{
+		/// <summary>
+		/// Gets the List-view control of this Activity
+		/// </summary>
+		/// <value>The <see cref="Android.Widget.ListView"/> for this Activity.</value>
+        public ListView ListViewControl { get; set; }
+
+        /// <summary>
+        /// Handler for an Activity State transition requesting an Activity to go 
+        /// into the Resume state (focused).
+        /// </summary>
+		protected override void OnResume()
+		{
+            base.OnResume();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    var adapter = ListViewControl.Adapter;
+                    var lvAdapter = adapter.GetType();
+                    var newData = lvAdapter.GetMethod("QueryAdapterData").Invoke(adapter, null);
+
+                    RunOnUiThread(() =>
+                    {
+                        lvAdapter.GetProperty("Data").SetValue(adapter, newData);
+                        lvAdapter.GetMethod("Update").Invoke(adapter, null);
+
+                        OnListViewRefreshed();
+                        System.Action act = () =>
+                        {
+                            GC.Collect();
+                            GC.Collect();
+                        };
+                        System.Threading.Tasks.Task.Run(act);
+                    });
+                }
+                catch (Exception) { }
+
+            });
+		}
+
+        /// <summary>
+        /// Initializes the ListView Control of this Activity.
+        /// </summary>
+        /// <param name="resId">Resource identifier for the ListView control.</param>
+        /// <param name="adapter">Adapter for servicing the ListView.</param>
+        public virtual void InitializeListView(int resId, System.Object adapter)
+        {
+            this.ListViewControl = FindViewById<ListView>(resId);
+            this.ListViewControl.Adapter = (IListAdapter)adapter;
+        }
+
+        /// <summary>
+        /// Initializes the ListView control of this Activity from the layout XML.
+        /// </summary>
+        /// <param name="listView">ListView control from XML Layout.</param>
+        /// <param name="adapter">Adapter for servicing the ListView.</param>
+		public virtual void InitializeListView(ListView listView, System.Object adapter)
+		{
+            this.ListViewControl = listView;
+            this.ListViewControl.Adapter = (IListAdapter)adapter;
+		}
+
+        public virtual void OnListViewRefreshed()
+        {
+
+        }
+	}
+}

@@ -1,0 +1,62 @@
+using Android.Content;
+using Android.Runtime;
+using Android.Support.V7.App;
+using Android.Views;
+
+namespace DortaZa
+{
+    /// <summary>
+    /// Builds the dialog and listens for its cancel event to raise the onDialogDismissed callback.
+    /// </summary>
+    public class SimpleAlertDialog : AlertDialog.Builder, IDialogInterfaceOnCancelListener
+    {
+        AlertDialog dialog;
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void SetPromptIcon(int resId)
+        {
+            SetIcon(resId);
+        }
+
+        readonly OnDialogDismissed onDialogDismissed;
+
+        public void Display(bool isCancelable = true, View view = null)
+        {
+            // A new dialog is created on every call; a dialog shown earlier stays on screen unless
+            // Dismiss was called first.
+            dialog = Create();
+
+            dialog.SetOnCancelListener(this);
+
+            // Touches outside never cancel; only back can, and only when isCancelable is true.
+            dialog.SetCanceledOnTouchOutside(false);
+
+            if (!isCancelable)
+                dialog.SetCancelable(false);
+
+            if (view != null)
+                dialog.SetView(view);
+
+            dialog.Show();
+        }
+
+        /// <summary>
+        /// Raised on cancel only, not when Dismiss is called from code.
+        /// </summary>
+        public void OnCancel(IDialogInterface dialog)
+        {
+            if (onDialogDismissed != null)
+                onDialogDismissed();
+        }
+
+        public void Dismiss()
+        {
+            if (dialog != null)
+            {
+                dialog.Dismiss();
+
+                dialog = null;
+            }
+        }
+    }
+}

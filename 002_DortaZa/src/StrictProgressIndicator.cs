@@ -1,0 +1,41 @@
+using Android.App;
+
+namespace DortaZa
+{
+    /// <summary>
+    /// Shows a progress dialog the user cannot cancel, and locks the orientation so a rotation does
+    /// not tear it down while it is shown.
+    /// </summary>
+    public class StrictProgressIndicator
+    {
+        private readonly Activity activity;
+        private ProgressDialog progressDialog;
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public StrictProgressIndicator(Activity activity)
+        {
+            this.activity = activity;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void Show(string message)
+        {
+            PlatformUtils.LockScreenOrientation(activity);
+
+            // The indeterminate flag is true and cancelable is false.
+            progressDialog = ProgressDialog.Show(activity, string.Empty, message, true, false);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void Cancel()
+        {
+            // Cancel must follow Show; progressDialog is null before it.
+            progressDialog.Cancel();
+
+            progressDialog.Dispose();
+
+            // The orientation lock is released last, after the dialog has gone.
+            PlatformUtils.ReleaseScreenOrientationLock(activity);
+        }
+    }
+}
