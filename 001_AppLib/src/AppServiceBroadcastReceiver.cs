@@ -4,12 +4,19 @@ namespace AppLib {
 	using Android.Widget;
 	using System;
 
+	public delegate bool ApiCallback(string action, int code, Intent intent);
+
 	[BroadcastReceiver]
 	public class AppServiceBroadcastReceiver : BroadcastReceiver {
 		readonly ApiCallback callback;
 		readonly Activity activity;
 
 		public AppServiceBroadcastReceiver() {
+		}
+
+		public AppServiceBroadcastReceiver(Activity activity, ApiCallback callback) {
+			this.activity = activity;
+			this.callback = callback;
 		}
 
 		/// <summary>

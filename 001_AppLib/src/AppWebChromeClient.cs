@@ -15,6 +15,11 @@ namespace AppLib
 		private DateTime LastLoadProgress;
 		private Int32 LastProgress;
 
+		public AppWebChromeClient(SystemWebViewEngine engine, OnProgressChanged listener) : base(engine)
+		{
+			OnProgressChangedListener = listener;
+		}
+
 		public override void OnProgressChanged(WebView view, Int32 newProgress)
 		{
 			base.OnProgressChanged(view, newProgress);

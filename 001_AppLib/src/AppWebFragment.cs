@@ -12,6 +12,7 @@ using System.Collections.Generic;
 
 using String = System.String;
 using Android.Webkit;
+using AppLib.WebViews;
 
 namespace AppLib
 {
@@ -104,25 +105,25 @@ namespace AppLib
             // The client is given its addresses and handlers before SetWebViewClient, so the first
             // page load already sees them.
             webViewClient = new AppWebViewClient(systemWebViewEngine, this);
-            webViewClient.SetAppUrl(AppUrl);
-            webViewClient.SetSecUrl(AppSecUrl);
-            webViewClient.SetDefDownloadFileName(AppDefDownloadFileName);
-            webViewClient.SetFileDownloadTitle(AppFileDownloadTitle);
-            webViewClient.SetWhiteListedUrls(WhiteListedUrls);
+            webViewClient.Value1 = AppUrl;
+            webViewClient.Value2 = AppSecUrl;
+            webViewClient.Value3 = AppDefDownloadFileName;
+            webViewClient.Value4 = AppFileDownloadTitle;
+            webViewClient.AllowedUrlPrefixes = WhiteListedUrls;
 
             if (delIntError != null)
             {
-                webViewClient.InternetErrorHandler = delIntError;
+                webViewClient.InternetError = delIntError;
             }
 
             if (delPageStart != null)
             {
-                webViewClient.PageStartHandler = delPageStart;
+                webViewClient.PageStart = delPageStart;
             }
 
             if (delPageFinish != null)
             {
-                webViewClient.PageFinishHandler = delPageFinish;
+                webViewClient.PageFinish = delPageFinish;
             }
 
             systemWebView.SetWebViewClient(webViewClient);
@@ -221,6 +222,11 @@ namespace AppLib
         {
             get => fragment;
             set => fragment = value;
+        }
+
+        public AppWebFragmentCordovaInterface(AppWebFragment fragment)
+        {
+            Fragment = fragment;
         }
 
         public bool HasPermission(string p0)

@@ -20,4 +20,15 @@ namespace AppLib
         /// </summary>
         public string postresname { get; set; }
     }
+
+    public class CreateMsgResource : AppWebApi<CreateMsgResourceInput, CreateMsgResourceOutput>
+    {
+        public CreateMsgResource(string apiUrl, int version, string instCode) : base(apiUrl, "CreateMsgResource", instCode)
+        {
+            Method = DortaZa.WebApiRequestMethod.Post;
+            In.op = "CreateMsgResource";
+            In.instCode = instCode;
+            In.version = version;
+        }
+    }
 }

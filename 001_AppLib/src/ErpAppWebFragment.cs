@@ -18,7 +18,7 @@ namespace AppLib
     {
         private CordovaWebViewImpl mCordovaWebView;
         private SystemWebView mWebView;
-        private ErpWebViewClientEx mWebViewClientEx;
+        private ThemeWeb.ThemedWebViewClient mWebViewClientEx;
         private StrictProgressIndicator mProgressIndicator;
 
         public int PackVersion { get; set; }
@@ -63,7 +63,7 @@ namespace AppLib
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            this.WebSource = String.Format("{0}/app/index.html#{1}", this.HomePageName);
+            this.WebSource = String.Format("{0}/app/index.html#{1}", ((DortaZa.Application)this.RootActivity.Application).MainAppState.AppUrl, this.HomePageName);
         }
 
         public override void OnDestroy()
@@ -94,17 +94,17 @@ namespace AppLib
             this.mWebView.Visibility = Android.Views.ViewStates.Invisible;
             SystemWebViewEngine sysWebViewEngine = new SystemWebViewEngine(this.mWebView);
             this.mCordovaWebView = new CordovaWebViewImpl(sysWebViewEngine);
-            this.mWebViewClientEx = new ErpWebViewClientEx(this, sysWebViewEngine, this.PackVersion, this.HomePageName, delOnContentLoaded);
+            this.mWebViewClientEx = new ThemeWeb.ThemedWebViewClient(this, sysWebViewEngine, this.PackVersion, this.HomePageName, delOnContentLoaded);
             this.mWebView.SetWebViewClient(this.mWebViewClientEx);
             this.mCordovaWebView.Init(this.cordovaInterface, parser.PluginEntries, parser.Preferences);
             this.mCordovaWebView.ClearCache();
         }
 
-        public bool ResourcePrepared => this.mWebViewClientEx.ResourcePrepared;
+        public bool ResourcePrepared => this.mWebViewClientEx.IsThemeLoaded;
 
         public void PrepareResources()
         {
-            this.mWebViewClientEx.PrepareResources();
+            this.mWebViewClientEx.LoadTheme();
         }
 
         public void LoadUrl()
@@ -126,7 +126,7 @@ namespace AppLib
 
         public async Task<string> DAEUP(string serverEndPoint, string themeCssEndPoint, FileTransferProgressIndicator progressHandler)
         {
-            return await this.mWebViewClientEx.DownloadAndExtractUpdatePackage(serverEndPoint, themeCssEndPoint, progressHandler);
+            return await this.mWebViewClientEx.DownloadThemeAsync(serverEndPoint, themeCssEndPoint, progressHandler);
         }
 
         public async void OpenLocalResource(string container, string resFileName, string extension, string shareTitle = "", string title1 = "", string title2 = "", string title3 = "", string title4 = "", string title5 = "")

@@ -44,6 +44,11 @@ namespace AppLib
 
         private IExecutorService threadPool;
 
+        public ErpAppWebFragmentCordovaInterface(ErpAppWebFragment fragment)
+        {
+            SetFragment(fragment);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private ErpAppWebFragment GetFragment()
         {

@@ -56,7 +56,7 @@ namespace AppLib
         }
 
         /// <summary>
-        /// The optional "About" extra holds an encrypted JSON ServerMsgToken. A token is kept only
+        /// The optional "token" extra holds an encrypted JSON ServerMsgToken. A token is kept only
         /// when both InstCode and InstKey are non-empty. A missing extra leaves _MsgToken null and
         /// the flow continues; a decrypt or parse failure shows a toast and finishes.
         /// </summary>
@@ -68,7 +68,7 @@ namespace AppLib
             do
             {
                 base.OnCreate(savedInstanceState);
-                About = this.Intent.GetStringExtra("About");
+                About = this.Intent.GetStringExtra("token");
             } while (false);
             do
             {

@@ -15,4 +15,14 @@ namespace AppLib
     {
         public string bi { get; set; }
     }
+
+    public class GetBaseIndex : AppWebApi<GetBaseIndexInput, GetBaseIndexOutput>
+    {
+        public GetBaseIndex(string apiUrl, int version, string instCode) : base(apiUrl, "GetBaseIndex", instCode)
+        {
+            Method = DortaZa.WebApiRequestMethod.Post;
+            In.instCode = instCode;
+            In.version = version;
+        }
+    }
 }

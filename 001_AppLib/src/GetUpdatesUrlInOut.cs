@@ -23,4 +23,14 @@ namespace AppLib
         /// </summary>
         public string publicurl { get; set; }
     }
+
+    public class GetUpdatesUrl : AppWebApi<GetUpdatesUrlInput, GetUpdatesUrlOutput>
+    {
+        public GetUpdatesUrl(string apiUrl, int version, string instCode) : base(apiUrl, "GetUpdatesUrl", instCode)
+        {
+            Method = DortaZa.WebApiRequestMethod.Post;
+            In.instCode = instCode;
+            In.version = version;
+        }
+    }
 }

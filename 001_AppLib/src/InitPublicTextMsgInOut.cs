@@ -16,4 +16,15 @@ namespace AppLib
         /// </summary>
         public string sessionkey { get; set; }
     }
+
+    public class InitPublicMsg : AppWebApi<InitPublicTextMsgInput, InitPublicTextMsgOutput>
+    {
+        public InitPublicMsg(string apiUrl, int version, string instCode) : base(apiUrl, "InitPublicMsg", instCode)
+        {
+            Method = DortaZa.WebApiRequestMethod.Post;
+            In.op = "InitPublicMsg";
+            In.instCode = instCode;
+            In.version = version;
+        }
+    }
 }

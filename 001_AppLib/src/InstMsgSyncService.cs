@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Json;
 using System.Net;
 using System.Text;
 using Android.App;

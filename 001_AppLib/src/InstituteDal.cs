@@ -45,6 +45,7 @@ namespace AppLib {
 				Database.CreateIndex(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(582), ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(458), true);
 				Database.CreateTable<SyncUpdate>();
 				Database.CreateIndex(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(604), ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(458), true);
+				Database.CreateTable<MessageSyncHash>();
 				Database.CreateTable<DbInfo>();
 				info.Key = ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(416);
 				// Must stay equal to the last upgrade step's target version, or an existing
@@ -60,6 +61,7 @@ namespace AppLib {
 				if (info.Version == 2) {
 					Database.CreateTable<SynchronizedUpdates>();
 					Database.CreateTable<SyncUpdate>();
+					Database.CreateTable<MessageSyncHash>();
 					info.Version = 3;
 					SaveItem(info);
 				}
@@ -86,5 +88,11 @@ namespace AppLib {
 	public class DownloadQueue : SQLiteTableBase {
 		public DownloadQueue() {
 		}
+	}
+	/// <summary>
+	/// Sync hashes; the sync drops the one equal to a feed's new index token.
+	/// </summary>
+	public class MessageSyncHash : SQLiteTableBase {
+		public string Hash { get; set; }
 	}
 }

@@ -12,7 +12,7 @@ namespace AppLib {
 	public class InternetChangeBCReceiver : BroadcastReceiver {
 		public override void OnReceive(Context context, Intent intent) {
 			try {
-				if (Global.GetInternetConnectionType() != InternetConnectionTypes.None) {
+				if (Global.GetInternetConnectionType() != (int)Enums.ConnectionMode.None) {
 					var component = new ComponentName(context, Java.Lang.Class.FromType(typeof(InternetChangeBCReceiver)));
 					// Disables itself once a connection is back, so the sync service starts once
 					// per enable rather than on every later change.

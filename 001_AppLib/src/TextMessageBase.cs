@@ -164,7 +164,7 @@ namespace AppLib
 
         int StartIndex { get; set; }
 
-        Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2[] MsgTiles { get; set; }
+        App.Styling.CardStyle[] MsgTiles { get; set; }
 
         string TextAlign { get; set; }
 
@@ -318,166 +318,166 @@ namespace AppLib
         {
             // The order of these 17 entries must match the spinner's adapter data. The spinner
             // position is used directly as the index into this array.
-            MsgTiles = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2[17];
+            MsgTiles = new App.Styling.CardStyle[17];
 
             // Only tile 0 is given type 2 and an explicit background colour. Tiles 7, 15 and 16
             // are given type 3, and the rest get no type call.
-            MsgTiles[0] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[0].KdRmeOspCT(2);
-            MsgTiles[0].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6560));
-            MsgTiles[0].w2vm5qXpNl(Android.Graphics.Color.Gray);
-            MsgTiles[0].X0Zm7oyDq4(Android.Graphics.Color.White);
-            MsgTiles[0].CQFmiCfu0c(15);
-            MsgTiles[0].wcgmbE91x0(15);
-            MsgTiles[0].IACmNUb9t3(15);
-            MsgTiles[0].hdomuBvX5E(15);
+            MsgTiles[0] = new App.Styling.CardStyle();
+            MsgTiles[0].SetCornerRadius(2);
+            MsgTiles[0].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6560));
+            MsgTiles[0].SetBorderColor(Android.Graphics.Color.Gray);
+            MsgTiles[0].SetBackgroundColor(Android.Graphics.Color.White);
+            MsgTiles[0].SetPaddingLeft(15);
+            MsgTiles[0].SetPaddingTop(15);
+            MsgTiles[0].SetPaddingRight(15);
+            MsgTiles[0].SetPaddingBottom(15);
 
-            MsgTiles[1] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[1].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6572));
-            MsgTiles[1].mldm6H9klj(ThemeYellowNoteResId);
-            MsgTiles[1].w2vm5qXpNl(Resources.GetColor(ThemeYellowNoteTxtClrId));
-            MsgTiles[1].CQFmiCfu0c(40);
-            MsgTiles[1].wcgmbE91x0(40);
-            MsgTiles[1].IACmNUb9t3(40);
-            MsgTiles[1].hdomuBvX5E(40);
+            MsgTiles[1] = new App.Styling.CardStyle();
+            MsgTiles[1].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6572));
+            MsgTiles[1].SetBorderWidth(ThemeYellowNoteResId);
+            MsgTiles[1].SetBorderColor(Resources.GetColor(ThemeYellowNoteTxtClrId));
+            MsgTiles[1].SetPaddingLeft(40);
+            MsgTiles[1].SetPaddingTop(40);
+            MsgTiles[1].SetPaddingRight(40);
+            MsgTiles[1].SetPaddingBottom(40);
 
-            MsgTiles[2] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[2].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6596));
-            MsgTiles[2].mldm6H9klj(ThemeBlueNoteResId);
-            MsgTiles[2].w2vm5qXpNl(Resources.GetColor(ThemeBlueNoteTxtClrId));
-            MsgTiles[2].CQFmiCfu0c(40);
-            MsgTiles[2].wcgmbE91x0(40);
-            MsgTiles[2].IACmNUb9t3(40);
-            MsgTiles[2].hdomuBvX5E(40);
+            MsgTiles[2] = new App.Styling.CardStyle();
+            MsgTiles[2].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6596));
+            MsgTiles[2].SetBorderWidth(ThemeBlueNoteResId);
+            MsgTiles[2].SetBorderColor(Resources.GetColor(ThemeBlueNoteTxtClrId));
+            MsgTiles[2].SetPaddingLeft(40);
+            MsgTiles[2].SetPaddingTop(40);
+            MsgTiles[2].SetPaddingRight(40);
+            MsgTiles[2].SetPaddingBottom(40);
 
-            MsgTiles[3] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[3].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6616));
-            MsgTiles[3].mldm6H9klj(ThemeGreenNoteResId);
-            MsgTiles[3].w2vm5qXpNl(Resources.GetColor(ThemeGreenNoteTxtClrId));
-            MsgTiles[3].CQFmiCfu0c(40);
-            MsgTiles[3].wcgmbE91x0(40);
-            MsgTiles[3].IACmNUb9t3(40);
-            MsgTiles[3].hdomuBvX5E(40);
+            MsgTiles[3] = new App.Styling.CardStyle();
+            MsgTiles[3].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6616));
+            MsgTiles[3].SetBorderWidth(ThemeGreenNoteResId);
+            MsgTiles[3].SetBorderColor(Resources.GetColor(ThemeGreenNoteTxtClrId));
+            MsgTiles[3].SetPaddingLeft(40);
+            MsgTiles[3].SetPaddingTop(40);
+            MsgTiles[3].SetPaddingRight(40);
+            MsgTiles[3].SetPaddingBottom(40);
 
-            MsgTiles[4] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[4].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6638));
-            MsgTiles[4].mldm6H9klj(ThemeClassicBoardResId);
-            MsgTiles[4].w2vm5qXpNl(Resources.GetColor(ThemeClassicBoardTxtClrId));
-            MsgTiles[4].CQFmiCfu0c(40);
-            MsgTiles[4].wcgmbE91x0(40);
-            MsgTiles[4].IACmNUb9t3(40);
-            MsgTiles[4].hdomuBvX5E(40);
+            MsgTiles[4] = new App.Styling.CardStyle();
+            MsgTiles[4].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6638));
+            MsgTiles[4].SetBorderWidth(ThemeClassicBoardResId);
+            MsgTiles[4].SetBorderColor(Resources.GetColor(ThemeClassicBoardTxtClrId));
+            MsgTiles[4].SetPaddingLeft(40);
+            MsgTiles[4].SetPaddingTop(40);
+            MsgTiles[4].SetPaddingRight(40);
+            MsgTiles[4].SetPaddingBottom(40);
 
-            MsgTiles[5] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[5].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6666));
-            MsgTiles[5].mldm6H9klj(ThemeBlackBoardResId);
-            MsgTiles[5].w2vm5qXpNl(Android.Graphics.Color.White);
-            MsgTiles[5].CQFmiCfu0c(40);
-            MsgTiles[5].wcgmbE91x0(40);
-            MsgTiles[5].IACmNUb9t3(40);
-            MsgTiles[5].hdomuBvX5E(40);
+            MsgTiles[5] = new App.Styling.CardStyle();
+            MsgTiles[5].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6666));
+            MsgTiles[5].SetBorderWidth(ThemeBlackBoardResId);
+            MsgTiles[5].SetBorderColor(Android.Graphics.Color.White);
+            MsgTiles[5].SetPaddingLeft(40);
+            MsgTiles[5].SetPaddingTop(40);
+            MsgTiles[5].SetPaddingRight(40);
+            MsgTiles[5].SetPaddingBottom(40);
 
-            MsgTiles[6] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[6].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6690));
-            MsgTiles[6].mldm6H9klj(ThemeGreenBoardResId);
-            MsgTiles[6].w2vm5qXpNl(Android.Graphics.Color.White);
-            MsgTiles[6].CQFmiCfu0c(40);
-            MsgTiles[6].wcgmbE91x0(40);
-            MsgTiles[6].IACmNUb9t3(40);
-            MsgTiles[6].hdomuBvX5E(40);
+            MsgTiles[6] = new App.Styling.CardStyle();
+            MsgTiles[6].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6690));
+            MsgTiles[6].SetBorderWidth(ThemeGreenBoardResId);
+            MsgTiles[6].SetBorderColor(Android.Graphics.Color.White);
+            MsgTiles[6].SetPaddingLeft(40);
+            MsgTiles[6].SetPaddingTop(40);
+            MsgTiles[6].SetPaddingRight(40);
+            MsgTiles[6].SetPaddingBottom(40);
 
-            MsgTiles[7] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[7].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6714));
-            MsgTiles[7].KdRmeOspCT(3);
-            MsgTiles[7].mldm6H9klj(ThemeCorkBoardResId);
-            MsgTiles[7].w2vm5qXpNl(Resources.GetColor(ThemeCorkBoardTxtClrId));
-            MsgTiles[7].CQFmiCfu0c(40);
-            MsgTiles[7].wcgmbE91x0(40);
-            MsgTiles[7].IACmNUb9t3(40);
-            MsgTiles[7].hdomuBvX5E(40);
+            MsgTiles[7] = new App.Styling.CardStyle();
+            MsgTiles[7].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6714));
+            MsgTiles[7].SetCornerRadius(3);
+            MsgTiles[7].SetBorderWidth(ThemeCorkBoardResId);
+            MsgTiles[7].SetBorderColor(Resources.GetColor(ThemeCorkBoardTxtClrId));
+            MsgTiles[7].SetPaddingLeft(40);
+            MsgTiles[7].SetPaddingTop(40);
+            MsgTiles[7].SetPaddingRight(40);
+            MsgTiles[7].SetPaddingBottom(40);
 
-            MsgTiles[8] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[8].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6736));
-            MsgTiles[8].mldm6H9klj(ThemeCalmIvoryResId);
-            MsgTiles[8].w2vm5qXpNl(Resources.GetColor(ThemeCalmIvoryTxtClrId));
-            MsgTiles[8].CQFmiCfu0c(40);
-            MsgTiles[8].wcgmbE91x0(40);
-            MsgTiles[8].IACmNUb9t3(40);
-            MsgTiles[8].hdomuBvX5E(40);
+            MsgTiles[8] = new App.Styling.CardStyle();
+            MsgTiles[8].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6736));
+            MsgTiles[8].SetBorderWidth(ThemeCalmIvoryResId);
+            MsgTiles[8].SetBorderColor(Resources.GetColor(ThemeCalmIvoryTxtClrId));
+            MsgTiles[8].SetPaddingLeft(40);
+            MsgTiles[8].SetPaddingTop(40);
+            MsgTiles[8].SetPaddingRight(40);
+            MsgTiles[8].SetPaddingBottom(40);
 
-            MsgTiles[9] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[9].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6758));
-            MsgTiles[9].mldm6H9klj(ThemeBrightBlueResId);
-            MsgTiles[9].w2vm5qXpNl(Resources.GetColor(ThemeBrightBlueTxtClrId));
-            MsgTiles[9].CQFmiCfu0c(45);
-            MsgTiles[9].wcgmbE91x0(45);
-            MsgTiles[9].IACmNUb9t3(45);
-            MsgTiles[9].hdomuBvX5E(45);
+            MsgTiles[9] = new App.Styling.CardStyle();
+            MsgTiles[9].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6758));
+            MsgTiles[9].SetBorderWidth(ThemeBrightBlueResId);
+            MsgTiles[9].SetBorderColor(Resources.GetColor(ThemeBrightBlueTxtClrId));
+            MsgTiles[9].SetPaddingLeft(45);
+            MsgTiles[9].SetPaddingTop(45);
+            MsgTiles[9].SetPaddingRight(45);
+            MsgTiles[9].SetPaddingBottom(45);
 
-            MsgTiles[10] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[10].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6782));
-            MsgTiles[10].mldm6H9klj(ThemeVintageResId);
-            MsgTiles[10].w2vm5qXpNl(Resources.GetColor(ThemeVintageTxtClrId));
-            MsgTiles[10].CQFmiCfu0c(50);
-            MsgTiles[10].wcgmbE91x0(50);
-            MsgTiles[10].IACmNUb9t3(50);
-            MsgTiles[10].hdomuBvX5E(50);
+            MsgTiles[10] = new App.Styling.CardStyle();
+            MsgTiles[10].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6782));
+            MsgTiles[10].SetBorderWidth(ThemeVintageResId);
+            MsgTiles[10].SetBorderColor(Resources.GetColor(ThemeVintageTxtClrId));
+            MsgTiles[10].SetPaddingLeft(50);
+            MsgTiles[10].SetPaddingTop(50);
+            MsgTiles[10].SetPaddingRight(50);
+            MsgTiles[10].SetPaddingBottom(50);
 
-            MsgTiles[11] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[11].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6800));
-            MsgTiles[11].mldm6H9klj(ThemeAngelPinkResId);
-            MsgTiles[11].w2vm5qXpNl(Resources.GetColor(ThemeAngelPinkTxtClrId));
-            MsgTiles[11].CQFmiCfu0c(40);
-            MsgTiles[11].wcgmbE91x0(40);
-            MsgTiles[11].IACmNUb9t3(40);
-            MsgTiles[11].hdomuBvX5E(40);
+            MsgTiles[11] = new App.Styling.CardStyle();
+            MsgTiles[11].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6800));
+            MsgTiles[11].SetBorderWidth(ThemeAngelPinkResId);
+            MsgTiles[11].SetBorderColor(Resources.GetColor(ThemeAngelPinkTxtClrId));
+            MsgTiles[11].SetPaddingLeft(40);
+            MsgTiles[11].SetPaddingTop(40);
+            MsgTiles[11].SetPaddingRight(40);
+            MsgTiles[11].SetPaddingBottom(40);
 
-            MsgTiles[12] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[12].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6822));
-            MsgTiles[12].mldm6H9klj(ThemeElegantStripsResId);
-            MsgTiles[12].w2vm5qXpNl(Resources.GetColor(ThemeElegantStripsTxtClrId));
-            MsgTiles[12].CQFmiCfu0c(35);
-            MsgTiles[12].wcgmbE91x0(35);
-            MsgTiles[12].IACmNUb9t3(35);
-            MsgTiles[12].hdomuBvX5E(35);
+            MsgTiles[12] = new App.Styling.CardStyle();
+            MsgTiles[12].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6822));
+            MsgTiles[12].SetBorderWidth(ThemeElegantStripsResId);
+            MsgTiles[12].SetBorderColor(Resources.GetColor(ThemeElegantStripsTxtClrId));
+            MsgTiles[12].SetPaddingLeft(35);
+            MsgTiles[12].SetPaddingTop(35);
+            MsgTiles[12].SetPaddingRight(35);
+            MsgTiles[12].SetPaddingBottom(35);
 
-            MsgTiles[13] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[13].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6852));
-            MsgTiles[13].mldm6H9klj(ThemeVibrantResId);
-            MsgTiles[13].w2vm5qXpNl(Resources.GetColor(ThemeVibrantTxtClrId));
-            MsgTiles[13].CQFmiCfu0c(40);
-            MsgTiles[13].wcgmbE91x0(40);
-            MsgTiles[13].IACmNUb9t3(40);
-            MsgTiles[13].hdomuBvX5E(40);
+            MsgTiles[13] = new App.Styling.CardStyle();
+            MsgTiles[13].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6852));
+            MsgTiles[13].SetBorderWidth(ThemeVibrantResId);
+            MsgTiles[13].SetBorderColor(Resources.GetColor(ThemeVibrantTxtClrId));
+            MsgTiles[13].SetPaddingLeft(40);
+            MsgTiles[13].SetPaddingTop(40);
+            MsgTiles[13].SetPaddingRight(40);
+            MsgTiles[13].SetPaddingBottom(40);
 
-            MsgTiles[14] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[14].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6870));
-            MsgTiles[14].mldm6H9klj(ThemeVividResId);
-            MsgTiles[14].w2vm5qXpNl(Resources.GetColor(ThemeVividTxtClrId));
-            MsgTiles[14].CQFmiCfu0c(40);
-            MsgTiles[14].wcgmbE91x0(40);
-            MsgTiles[14].IACmNUb9t3(40);
-            MsgTiles[14].hdomuBvX5E(40);
+            MsgTiles[14] = new App.Styling.CardStyle();
+            MsgTiles[14].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6870));
+            MsgTiles[14].SetBorderWidth(ThemeVividResId);
+            MsgTiles[14].SetBorderColor(Resources.GetColor(ThemeVividTxtClrId));
+            MsgTiles[14].SetPaddingLeft(40);
+            MsgTiles[14].SetPaddingTop(40);
+            MsgTiles[14].SetPaddingRight(40);
+            MsgTiles[14].SetPaddingBottom(40);
 
-            MsgTiles[15] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[15].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6884));
-            MsgTiles[15].KdRmeOspCT(3);
-            MsgTiles[15].mldm6H9klj(ThemeBrickWallResId);
-            MsgTiles[15].w2vm5qXpNl(Resources.GetColor(ThemeBrickWallTxtClrId));
-            MsgTiles[15].CQFmiCfu0c(40);
-            MsgTiles[15].wcgmbE91x0(40);
-            MsgTiles[15].IACmNUb9t3(40);
-            MsgTiles[15].hdomuBvX5E(40);
+            MsgTiles[15] = new App.Styling.CardStyle();
+            MsgTiles[15].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6884));
+            MsgTiles[15].SetCornerRadius(3);
+            MsgTiles[15].SetBorderWidth(ThemeBrickWallResId);
+            MsgTiles[15].SetBorderColor(Resources.GetColor(ThemeBrickWallTxtClrId));
+            MsgTiles[15].SetPaddingLeft(40);
+            MsgTiles[15].SetPaddingTop(40);
+            MsgTiles[15].SetPaddingRight(40);
+            MsgTiles[15].SetPaddingBottom(40);
 
-            MsgTiles[16] = new Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2();
-            MsgTiles[16].TxlmMLykPx(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6906));
-            MsgTiles[16].KdRmeOspCT(3);
-            MsgTiles[16].mldm6H9klj(ThemeRedLeatherResId);
-            MsgTiles[16].w2vm5qXpNl(Resources.GetColor(ThemeRedLeatherTxtClrId));
-            MsgTiles[16].CQFmiCfu0c(40);
-            MsgTiles[16].wcgmbE91x0(40);
-            MsgTiles[16].IACmNUb9t3(40);
-            MsgTiles[16].hdomuBvX5E(40);
+            MsgTiles[16] = new App.Styling.CardStyle();
+            MsgTiles[16].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6906));
+            MsgTiles[16].SetCornerRadius(3);
+            MsgTiles[16].SetBorderWidth(ThemeRedLeatherResId);
+            MsgTiles[16].SetBorderColor(Resources.GetColor(ThemeRedLeatherTxtClrId));
+            MsgTiles[16].SetPaddingLeft(40);
+            MsgTiles[16].SetPaddingTop(40);
+            MsgTiles[16].SetPaddingRight(40);
+            MsgTiles[16].SetPaddingBottom(40);
         }
 
         //
@@ -650,7 +650,7 @@ namespace AppLib
         }
 
         //
-        private bool CreateTextImage(string imgFilePath, string text, bool watermarkIsEnable, Ky0VWveQC7LnCG2gCR.cTepFxYstFqle9VpT2 tile)
+        private bool CreateTextImage(string imgFilePath, string text, bool watermarkIsEnable, App.Styling.CardStyle tile)
         {
             int textLength = text.Length;
             // Counts occurrences of the separator by how much shorter the text gets once they are
@@ -685,7 +685,7 @@ namespace AppLib
             bool result = false;
 
             TextPaint paint = new TextPaint();
-            paint.Color = tile.YIRmptaBsw();
+            paint.Color = tile.GetBorderColor();
             paint.TextSize = (float)fontSize;
             paint.TextAlign = Paint.Align.Left;
             paint.AntiAlias = true;
@@ -704,11 +704,11 @@ namespace AppLib
                 alignment = Android.Text.Layout.Alignment.AlignNormal;
             }
 
-            // The text wraps at the image width minus the tile's TOQmL95dsa value. The image
-            // height is then the laid-out text height plus the tile's mFImAI4vcx value, so the
+            // The text wraps at the image width minus the tile's GetHorizontalPadding value. The image
+            // height is then the laid-out text height plus the tile's GetVerticalPadding value, so the
             // bitmap always fits the wrapped text whatever its length.
-            StaticLayout textLayout = new StaticLayout(text, paint, imgWidth - tile.TOQmL95dsa(), alignment, 1f, 5f, true);
-            int imgHeight = textLayout.Height + tile.mFImAI4vcx();
+            StaticLayout textLayout = new StaticLayout(text, paint, imgWidth - tile.GetHorizontalPadding(), alignment, 1f, 5f, true);
+            int imgHeight = textLayout.Height + tile.GetVerticalPadding();
 
             Bitmap bitmap = Bitmap.CreateBitmap(imgWidth, imgHeight, Bitmap.Config.Argb8888);
             if (bitmap != null)
@@ -718,27 +718,27 @@ namespace AppLib
                     // Fixing the density at 160 keeps drawing sizes in raw pixels whatever the
                     // device's screen density.
                     canvas.Density = 160;
-                    // Background drawing depends on the tile's p9CmYftw0R value. With 2 the canvas
+                    // Background drawing depends on the tile's GetCornerRadius value. With 2 the canvas
                     // is filled with a flat colour. With 1 a nine-patch is stretched to the full
                     // image. With 3 the border colour is painted first, then the bitmap is tiled
                     // inside a 7-pixel inset, so the border shows as a frame. Any other value
                     // draws no background.
-                    if (tile.p9CmYftw0R() == 2)
+                    if (tile.GetCornerRadius() == 2)
                     {
-                        canvas.DrawColor(tile.d42mgGAFC4());
+                        canvas.DrawColor(tile.GetBackgroundColor());
                     }
-                    else if (tile.p9CmYftw0R() == 1)
+                    else if (tile.GetCornerRadius() == 1)
                     {
-                        using (NinePatchDrawable background = (NinePatchDrawable)Resources.GetDrawable(tile.Qrxmha6k7Z()))
+                        using (NinePatchDrawable background = (NinePatchDrawable)Resources.GetDrawable(tile.GetBorderWidth()))
                         {
                             background.SetBounds(0, 0, imgWidth, imgHeight);
                             background.Draw(canvas);
                         }
                     }
-                    else if (tile.p9CmYftw0R() == 3)
+                    else if (tile.GetCornerRadius() == 3)
                     {
                         canvas.DrawColor(TipTileBorderColor);
-                        using (BitmapDrawable background = (BitmapDrawable)Resources.GetDrawable(tile.Qrxmha6k7Z()))
+                        using (BitmapDrawable background = (BitmapDrawable)Resources.GetDrawable(tile.GetBorderWidth()))
                         {
                             background.SetBounds(7, 7, imgWidth - 7, imgHeight - 7);
                             background.SetTileModeXY(Shader.TileMode.Repeat, Shader.TileMode.Repeat);
@@ -748,7 +748,7 @@ namespace AppLib
 
                     // Shifts the origin before the layout draws, so the text starts at the tile's
                     // offset rather than at the image corner.
-                    canvas.Translate((float)tile.LpBmdTZBcj(), (float)tile.wwNmrgkwGG());
+                    canvas.Translate((float)tile.GetPaddingLeft(), (float)tile.GetPaddingTop());
                     textLayout.Draw(canvas);
 
                     // The method returns true only when the JPEG (quality 70) was written. A
@@ -1027,7 +1027,7 @@ namespace AppLib
             {
                 for (int i = 0; i < MsgTiles.Length; i++)
                 {
-                    if (MsgTiles[i].SMYmIIpCdg() == tileName)
+                    if (MsgTiles[i].GetTitle() == tileName)
                     {
                         StartIndex = i;
                         break;
@@ -1064,7 +1064,7 @@ namespace AppLib
             PromptView = null;
 
             // The tile name is saved so the next dialog preselects the same tile.
-            PlatformUtils.SetStringPreference(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(2902), ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(7090), MsgTiles[StartIndex].SMYmIIpCdg());
+            PlatformUtils.SetStringPreference(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(2902), ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(7090), MsgTiles[StartIndex].GetTitle());
             if (WatermarkIsEnable)
             {
                 // The watermark level is saved only when the watermark was on.

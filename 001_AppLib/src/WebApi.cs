@@ -64,6 +64,19 @@ namespace AppLib
 	}
 
 	/// <summary>
+	/// 发送外部消息接口
+	/// </summary>
+	public class SendPublicMsg : AppWebApi<SendPublicMsgInput, SendPublicMsgOutput>
+	{
+		public SendPublicMsg(string apiUrl, int version, string instCode) : base(apiUrl, "SendPublicMsg", instCode)
+		{
+			Method = DortaZa.WebApiRequestMethod.Post;
+			In.instCode = instCode;
+			In.version = version;
+		}
+	}
+
+	/// <summary>
 	/// 接口交互类
 	/// </summary>
 	public class AppWebApi<TI, TO> : DortaZa.WebApiBase<TI, TO>

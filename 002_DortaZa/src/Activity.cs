@@ -131,6 +131,16 @@ namespace DortaZa
 		{
 			base.OnResume();
 			IsUIActive = true;
+			// Events whose action the screen names reach OnEventReceived until the next pause.
+			var eventActions = GetEventActions();
+			if (eventActions != null && eventActions.Length > 0)
+			{
+				var filter = new IntentFilter();
+				foreach (var action in eventActions)
+					filter.AddAction(action);
+				eventReceiver = new EventReceiver(this, OnEventReceived);
+				LocalBroadcastManager.GetInstance(this).RegisterReceiver(eventReceiver, filter);
+			}
 			// This fires both after recreation and on a normal resume after OnStop dismissed the
 			// dialog. Because showingAlert stays true until a button clears it, the dialog comes
 			// back.
@@ -196,6 +206,11 @@ namespace DortaZa
 		public virtual Intent GetTextMessageIntent() => null;
 		public virtual Intent GetGalleryPhotoMessageIntent() => null;
 		public virtual Intent GetFileMessageIntent() => null;
+		/// <summary>
+		/// Override this method to name the event actions (Application.SendEvent) that reach
+		/// OnEventReceived while the screen is resumed; none by default.
+		/// </summary>
+		protected virtual string[] GetEventActions() => null;
 		protected virtual void OnEventReceived(Intent eventIntent)
 		{
 		}

@@ -13,6 +13,16 @@ namespace DortaZa {
         private readonly int alertActionId;
         private readonly OnAlertDismissed observer;
 
+        public Alert(Context context, OnAlertDismissed observer, int actionId) : base(context) {
+            this.observer = observer;
+            alertActionId = actionId;
+        }
+
+        public Alert(Context context, int themeResId, OnAlertDismissed observer, int actionId) : base(context, themeResId) {
+            this.observer = observer;
+            alertActionId = actionId;
+        }
+
         public bool CancelOnTouchOutside { get; set; }
 
         public bool IsCancelable { get; set; }

@@ -19,6 +19,12 @@ namespace DortaZa
         //https://github.com/praeclarum/sqlite-net
         public SQLiteConnection Database { get => oPosDB; }
 
+        public DataAccessLayer(string dbFilePath, bool storeDateTimeAsTicks)
+        {
+            oContext = Android.App.Application.Context;
+            oPosDB = new SQLiteConnection(dbFilePath, storeDateTimeAsTicks);
+        }
+
         /// <summary>
         /// For service uses
         /// </summary>

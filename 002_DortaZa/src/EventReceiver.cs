@@ -9,6 +9,12 @@ namespace DortaZa
     {
         private readonly EventCallback OnReceiveNotification;
         private readonly Activity _CurrentActivity;
+
+        public EventReceiver(Activity currentActivity, EventCallback onReceiveNotification)
+        {
+            _CurrentActivity = currentActivity;
+            OnReceiveNotification = onReceiveNotification;
+        }
         public override void OnReceive(Context context, Intent intent)
         {
 

@@ -206,9 +206,8 @@ namespace DortaZa
 
         public static void PreventFolderFromAppearingInGallery(string folderPath)
         {
-            // The marker file goes under "Android/media" inside the folder; File.Create throws if
-            // that subfolder does not exist.
-            using (System.IO.File.Create(System.IO.Path.Combine(folderPath, "Android/media/.hack_prevent_folder_from_appearing_in_gallery")))
+            // The marker file goes into the folder itself.
+            using (System.IO.File.Create(System.IO.Path.Combine(folderPath, ".hack_prevent_folder_from_appearing_in_gallery")))
             {
                 // Intentionally left blank
             }

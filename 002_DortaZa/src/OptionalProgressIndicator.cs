@@ -11,6 +11,12 @@ namespace DortaZa
 		bool _cancelCalled = false;
 		bool _hasOrientationLock = false;
 
+		public OptionalProgressIndicator(Activity activity, OnProgressKilled onProgressKilled)
+		{
+			_activity = activity;
+			_onProgressKilled = onProgressKilled;
+		}
+
 		public void Show(string message)
 		{
 			if (_hasOrientationLock)

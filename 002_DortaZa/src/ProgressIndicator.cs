@@ -39,6 +39,16 @@ namespace DortaZa
 		bool _needsInvoke;
 		int _mdef;
 
+		public ProgressIndicator(Activity activity, int actionId, bool cancelable, bool cancelOnTouchOutside, bool holdWakeLock, OnProgressIndicatorCanceled handler)
+		{
+			_activity = activity;
+			_mdef = actionId;
+			_showAsCancelable = cancelable;
+			_showOutsideTap = cancelOnTouchOutside;
+			_holdWakeLock = holdWakeLock;
+			_handler = handler;
+		}
+
         public void Show(string message)
         {
             _activity.LockScreenOrientation();

@@ -20,6 +20,20 @@ namespace DortaZa
 
         readonly OnDialogDismissed onDialogDismissed;
 
+        /// <summary>
+        /// A theme id of 0 or less gives the default dialog theme.
+        /// </summary>
+        public SimpleAlertDialog(Context context, int themeId, string message) : base(context, themeId > 0 ? themeId : 0)
+        {
+            SetMessage(message);
+        }
+
+        public SimpleAlertDialog(Context context, int themeId, string title, string message, OnDialogDismissed onDialogDismissed) : this(context, themeId, message)
+        {
+            SetTitle(title);
+            this.onDialogDismissed = onDialogDismissed;
+        }
+
         public void Display(bool isCancelable = true, View view = null)
         {
             // A new dialog is created on every call; a dialog shown earlier stays on screen unless

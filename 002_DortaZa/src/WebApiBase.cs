@@ -26,6 +26,15 @@ namespace DortaZa
 
         private bool Retried;
 
+        public WebApiBase(string apiName, string apiUrl, string sessionAuthHeaderName)
+        {
+            ApiNameVal = apiName;
+            ApiUrlVal = apiUrl;
+            SessionAuthHeaderNameVal = sessionAuthHeaderName;
+            Input = Activator.CreateInstance<TI>();
+            Output = Activator.CreateInstance<TO>();
+        }
+
         public JsonValue Result { get; set; }
         public int ResultCode { get; set; }
 

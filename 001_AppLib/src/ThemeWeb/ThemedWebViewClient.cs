@@ -23,6 +23,15 @@ namespace ThemeWeb
 		OnHomePageLoaded onHomePageLoaded;
 		Dictionary<string, string> themeFiles;
 		public bool IsThemeLoaded = false;
+		public ThemedWebViewClient(ErpAppWebFragment fragment, SystemWebViewEngine engine, int themeVersion, string homePageName, OnHomePageLoaded onHomePageLoaded) : base(engine)
+		{
+			this.fragment = fragment;
+			this.themeVersion = themeVersion;
+			themeDirectory = Path.Combine(PlatformUtils.GetAppDataDirectoryPath(), "theme");
+			// The same address ErpAppWebFragment.OnCreate gives the page it loads.
+			homePageUrl = String.Format("{0}/app/index.html#{1}", ((DortaZa.Application)fragment.RootActivity.Application).MainAppState.AppUrl, homePageName);
+			this.onHomePageLoaded = onHomePageLoaded;
+		}
 		string GetThemePassphrase()
 		{
 			return "<theme-passphrase>";

@@ -1,0 +1,7 @@
+// Stand-in for Android's graphics (Android.Graphics.ColorFilter): only named by the UI stand-in's ImageView overload.
+namespace Android.Graphics
+{
+	public partial class ColorFilter
+	{
+	}
+}
