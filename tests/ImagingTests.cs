@@ -107,7 +107,7 @@ namespace Tests
 		// Job 26: DecodeBitmap(Async) makes a thumbnail whose longer side is half the screen's shorter side, and
 		// CompressBitmapToFileEx writes it in the format asked, creating the folder.
 		[Fact]
-		public void DecodeBitmapMakesHalfScreenThumbnailAndCompressWritesFormatAsked()
+		public async System.Threading.Tasks.Task DecodeBitmapMakesHalfScreenThumbnailAndCompressWritesFormatAsked()
 		{
 			StandIn.Device.Boot();
 			var dir = NewDir();
@@ -117,7 +117,7 @@ namespace Tests
 			var photo = MakeImage(Path.Combine(dir, "photo.jpg"), 1600, 800, SKEncodedImageFormat.Jpeg);
 			var thumb = Imaging.DecodeBitmap(photo);
 			Assert.Equal((half, half / 2), (thumb.Width, thumb.Height));
-			var asyncThumb = Imaging.DecodeBitmapAsync(MakeImage(Path.Combine(dir, "tall.png"), 300, 600, SKEncodedImageFormat.Png)).Result;
+			var asyncThumb = await Imaging.DecodeBitmapAsync(MakeImage(Path.Combine(dir, "tall.png"), 300, 600, SKEncodedImageFormat.Png));
 			Assert.Equal((half / 2, half), (asyncThumb.Width, asyncThumb.Height));
 			Assert.Null(Imaging.DecodeBitmap(Path.Combine(dir, "missing.jpg")));
 

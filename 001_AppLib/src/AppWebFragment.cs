@@ -83,7 +83,7 @@ namespace AppLib
             // Preferences and plugin entries are read from the app's Cordova config before
             // anything is added, so the plugin added below joins those declared there.
             ConfigXmlParser configXmlParser = new ConfigXmlParser();
-            configXmlParser.Parse(Application.Context);
+            configXmlParser.Parse(Android.App.Application.Context);
             configXmlParser.Preferences.Set("AndroidInsecureFileModeEnabled", 60000);
 
             // The bridge plugin holds this fragment, so it can call back into it, for example to

@@ -64,7 +64,7 @@ namespace AppLib {
 			activity.RunOnUiThread(() => {
 				var result = method.Invoke(fragment, values);
 				if (action == "EncryptData" || action == "DecryptData")
-					callbackContext.SendPluginResult(new PluginResult(PluginResult.Status.Ok, (string)result));
+					callbackContext.Success((string)result);
 			});
 			return true;
 		}

@@ -30,6 +30,7 @@ using File = Java.IO.File;
 using Exception = System.Exception;
 using System.Runtime.CompilerServices;
 using Console = System.Console;
+using Activity = Android.App.Activity;
 
 namespace AppLib
 {

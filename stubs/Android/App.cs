@@ -91,6 +91,10 @@ namespace Android.App
 			StandIn.Device.Post(() => StandIn.Device.StartActivityNow(intent, this, requestCode));
 		}
 
+		/// <summary>Whether a touch outside the activity's window (when shown as a dialog) finishes it.</summary>
+		public bool FinishOnTouchOutside { get; private set; }
+		public void SetFinishOnTouchOutside(bool finish) => FinishOnTouchOutside = finish;
+
 		public void SetResult(Result resultCode) => SetResult(resultCode, null);
 		public void SetResult(Result resultCode, Intent data) { ResultCodeSet = resultCode; ResultDataSet = data; }
 

@@ -98,6 +98,9 @@ namespace Android.Views
 
 		internal virtual void OnFocused() { }
 
+		/// <summary>Asks for a redraw; the stand-in draws nothing, so there is nothing to do.</summary>
+		public void Invalidate() { }
+
 		public void BringToFront()
 		{
 			if (Parent is ViewGroup g) { g.children.Remove(this); g.children.Add(this); }

@@ -37,7 +37,7 @@ namespace Org.Apache.Cordova
 				var plugin = entry.Plugin ?? Create(entry.PluginClass);
 				if (plugin == null)
 				{
-					StandIn.Device.Log.Add("Cordova: no plug-in class " + entry.PluginClass + " for " + entry.Service);
+					StandIn.Device.AddLog("Cordova: no plug-in class " + entry.PluginClass + " for " + entry.Service);
 					continue;
 				}
 				plugin.PrivateInitialize(entry.Service, cordova, this, Preferences);

@@ -85,7 +85,7 @@ namespace Org.Apache.Cordova
 			{
 				if (finished)
 				{
-					StandIn.Device.Log.Add("Cordova: callback " + CallbackId + " already finished, result dropped");
+					StandIn.Device.AddLog("Cordova: callback " + CallbackId + " already finished, result dropped");
 					return;
 				}
 				results.Add(pluginResult);

@@ -193,11 +193,21 @@ namespace StandIn
 		{
 			if (loop.Busy(horizon)) return "UI thread";
 			if (Volatile.Read(ref backgroundWorkers) > 0) return "service or background worker";
+			var poolBusy = PoolBusy();
+			if (poolBusy < poolBaseline) poolBaseline = poolBusy;
+			if (poolBusy > poolBaseline || ThreadPool.PendingWorkItemCount > 0) return "thread-pool work";
+			return null;
+		}
+
+		// Pool threads running work besides the caller. The test host keeps some busy itself: the count seen at boot
+		// (before the app runs; lowered whenever fewer are seen) is not the app's.
+		static int poolBaseline;
+
+		static int PoolBusy()
+		{
 			ThreadPool.GetMaxThreads(out var max, out _);
 			ThreadPool.GetAvailableThreads(out var available, out _);
-			var poolBusy = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
-			if (poolBusy > 0 || ThreadPool.PendingWorkItemCount > 0) return "thread-pool work";
-			return null;
+			return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
 		}
 
 		// ---------------------------------------------------------------- boot, folders, records
@@ -251,7 +261,7 @@ namespace StandIn
 		/// Resets the whole device and starts the app: a fresh UI thread, no activities, services, receivers or records;
 		/// the data folder (a new temp folder when null; given = kept, so preferences and files last); the Application
 		/// (the given class or plain Application) as Application.Context, its OnCreate run on the UI thread.
-		/// System.Environment's Personal folder (HOME) becomes the app's files folder, as on the device.
+		/// System.Environment's Personal folder (XDG_DOCUMENTS_DIR here) becomes the app's files folder, as on the device.
 		/// </summary>
 		public static void Boot(Type applicationClass = null, Type resourceClass = null, string resDir = null, string assetsDir = null, string dataDir = null)
 		{
@@ -286,11 +296,12 @@ namespace StandIn
 				Orientation = Android.Content.Res.Orientation.Portrait;
 				Rotation = Android.Views.SurfaceOrientation.Rotation0;
 				Screen.Reset();
+				poolBaseline = PoolBusy();
 
 				DataDir = Path.GetFullPath(dataDir ?? Path.Combine(Path.GetTempPath(), "standin-device-" + Guid.NewGuid().ToString("N")));
 				Directory.CreateDirectory(DataDir);
 				Directory.CreateDirectory(FilesDir);
-				System.Environment.SetEnvironmentVariable("HOME", FilesDir);
+				System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FilesDir);
 				ResDir = resDir;
 				AssetsDir = assetsDir;
 				ResourceClass = resourceClass;
