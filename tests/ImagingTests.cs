@@ -164,7 +164,6 @@ namespace Tests
 			Assert.Equal("p1.png", post.LocalImageFileName);
 			Assert.Equal(".png", post.FileExtension);
 			Assert.Equal(Global.GetFileSizeText(newPath), post.FileSizeText);
-			dal.Database.Delete<Post>(postId);
 
 			Assert.True(Imaging.RotateImage(images, "p1.png", 180));
 			Assert.Equal((200, 300, SKEncodedImageFormat.Png), Info(newPath));

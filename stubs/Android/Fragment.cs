@@ -90,12 +90,9 @@ namespace Android.App
 		ViewGroup container;
 
 		public Activity Activity { get; private set; }
-		public Context Context => Activity;
 		public View View { get; private set; }
 		public string Tag { get; private set; }
 		public int Id => containerId;
-		public bool IsAdded => Activity != null;
-		public bool IsResumed => ((StandIn.IHostedFragment)this).State == 2;
 
 		public virtual void OnAttach(Activity activity) { }
 		public virtual void OnCreate(Bundle savedInstanceState) { }

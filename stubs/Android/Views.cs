@@ -18,7 +18,7 @@ namespace Android.Views
 
 	public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1, Rotation180 = 2, Rotation270 = 3 }
 
-	public enum Keycode { Unknown = 0, Back = 4, Enter = 66, Menu = 82 }
+	public enum Keycode { Unknown = 0, Back = 4 }
 
 	public enum KeyEventActions { Down = 0, Up = 1 }
 
@@ -48,14 +48,14 @@ namespace Android.Views
 	public partial class View : Java.Lang.Object
 	{
 		const long AnimationFrameMs = 16;
-		ViewStates visibility;
 
 		public View(Context context) { Context = context; }
 		public View(Context context, IAttributeSet attrs) : this(context) { }
 		public View(Context context, IAttributeSet attrs, int defStyle) : this(context) { }
 
 		public Context Context { get; }
-		public int Id { get; set; }
+		/// <summary>The view's id; -1 (no id) unless set.</summary>
+		public int Id { get; set; } = -1;
 		public IViewParent Parent { get; internal set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public bool Enabled { get; set; } = true;
@@ -64,14 +64,10 @@ namespace Android.Views
 		/// <summary>The stand-in's windows carry no binder tokens.</summary>
 		public Android.OS.IBinder WindowToken => null;
 
-		public ViewStates Visibility
-		{
-			get => visibility;
-			set => visibility = value;
-		}
+		public ViewStates Visibility { get; set; }
 
-		/// <summary>True when this view and all its parents are visible.</summary>
-		public bool IsShown => Visibility == ViewStates.Visible && (Parent is not View p || p.IsShown);
+		/// <summary>Whether the user can see the view: it and all its parents are visible.</summary>
+		internal bool Shown => Visibility == ViewStates.Visible && (Parent is not View p || p.Shown);
 
 		public event EventHandler Click;
 
@@ -106,14 +102,11 @@ namespace Android.Views
 			if (Parent is ViewGroup g) { g.children.Remove(this); g.children.Add(this); }
 		}
 
-		public bool Post(Action action) { StandIn.Device.Post(action); return true; }
-		public bool Post(Java.Lang.IRunnable action) { StandIn.Device.Post(action.Run); return true; }
-		public bool PostDelayed(Action action, long delayMillis) { StandIn.Device.PostDelayed(action, delayMillis); return true; }
 		public bool PostDelayed(Java.Lang.IRunnable action, long delayMillis) { StandIn.Device.PostDelayed(action.Run, delayMillis); return true; }
 		/// <summary>Runs on the next animation frame (one frame's time from now).</summary>
 		public void PostOnAnimation(Java.Lang.IRunnable action) => StandIn.Device.PostDelayed(action.Run, AnimationFrameMs);
 
-		public View FindViewById(int id) => SelfAndDescendants().FirstOrDefault(v => v.Id == id);
+		public View FindViewById(int id) => id == -1 ? null : SelfAndDescendants().FirstOrDefault(v => v.Id == id);
 		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
 		internal IEnumerable<View> SelfAndDescendants()
@@ -148,12 +141,6 @@ namespace Android.Views
 			child.Parent = this;
 		}
 
-		public virtual void AddView(View child, LayoutParams lp)
-		{
-			child.LayoutParameters = lp;
-			AddView(child);
-		}
-
 		public virtual void RemoveView(View child)
 		{
 			if (children.Remove(child))
@@ -168,8 +155,6 @@ namespace Android.Views
 
 		public partial class LayoutParams : Java.Lang.Object
 		{
-			public const int MatchParent = -1;
-			public const int WrapContent = -2;
 			public LayoutParams(int width, int height) { Width = width; Height = height; }
 			public int Width { get; set; }
 			public int Height { get; set; }
@@ -199,15 +184,14 @@ namespace Android.Views
 			public Display DefaultDisplay { get; } = new Display();
 		}
 
-		public Window(Context context) { Context = context; }
-		public Context Context { get; }
+		public Window(Context context) { }
 		public IWindowManager WindowManager { get; } = new Manager();
 	}
 
 	/// <summary>
 	/// Builds views from the app's layout XML (&lt;ResDir&gt;/layout/&lt;name&gt;.xml, the name found through the app's
 	/// Resource.Layout ids). Element name = view class (short names in Android.Widget, Android.Views, Android.Webkit;
-	/// others by full name); android:id="@+id/x" = Resource.Id.x; android:text, android:hint, android:visibility,
+	/// others by full name); android:id="@+id/x" = Resource.Id.x; android:text, android:visibility,
 	/// android:enabled, android:checked are read.
 	/// </summary>
 	public partial class LayoutInflater : Java.Lang.Object
@@ -252,9 +236,6 @@ namespace Android.Views
 			var text = Attr("text");
 			if (text != null && view is Android.Widget.TextView tv)
 				tv.Text = res.ResolveText(text);
-			var hint = Attr("hint");
-			if (hint != null && view is Android.Widget.TextView th)
-				th.Hint = res.ResolveText(hint);
 			switch (Attr("visibility"))
 			{
 				case "gone": view.Visibility = ViewStates.Gone; break;
@@ -298,10 +279,7 @@ namespace Android.Views.InputMethods
 	[Flags]
 	public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
 
-	public partial class EditorInfo : Java.Lang.Object
-	{
-		public ImeAction ImeOptions { get; set; }
-	}
+	public partial class EditorInfo : Java.Lang.Object { }
 
 	public partial interface IInputConnection { }
 

@@ -37,7 +37,6 @@ namespace Android.Widget
 		public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public TextView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
-		public string Hint { get; set; }
 		/// <summary>The colour given by SetTextColor (default: none set).</summary>
 		public Android.Graphics.Color? TextColor { get; private set; }
 

@@ -31,14 +31,17 @@ namespace StandIn
 			KeyboardShown = false;
 		}
 
-		/// <summary>The user taps a view (its click handlers run when it is enabled). Returns whether a handler ran.</summary>
-		public static bool Tap(View view) => Device.RunOnUi(() => view.PerformClick());
+		/// <summary>The user taps a view: its click handlers run when it is shown and enabled. Returns whether one ran.</summary>
+		public static bool Tap(View view) => Device.RunOnUi(() => view.Shown && view.PerformClick());
 
-		/// <summary>The user taps an edit field (the keyboard comes up) and types <paramref name="text"/> into it.</summary>
-		public static void Type(EditText field, string text) => Device.RunOnUi(() =>
+		/// <summary>The user taps a shown, enabled edit field (the keyboard comes up) and types <paramref name="text"/>
+		/// into it. Returns whether it could.</summary>
+		public static bool Type(EditText field, string text) => Device.RunOnUi(() =>
 		{
+			if (!field.Shown || !field.Enabled) return false;
 			field.RequestFocus();
 			field.Text = field.Text + text;
+			return true;
 		});
 
 		/// <summary>The user presses the keyboard's action key (e.g. Done) for the focused edit field.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for Android's graphics (Android.Graphics.ColorFilter): only named by the UI stand-in's ImageView overload.
+// Stand-in for Android's graphics (Android.Graphics.ColorFilter), whose drawing hands on to SkiaSharp: only named by the UI stand-in's ImageView overload.
 namespace Android.Graphics
 {
 	public partial class ColorFilter

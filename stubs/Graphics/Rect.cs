@@ -1,4 +1,4 @@
-// Stand-in for Android's graphics (Android.Graphics.Rect): an integer rectangle (drawable bounds and paddings).
+// Stand-in for Android's graphics (Android.Graphics.Rect): an integer rectangle (drawable bounds); drawing with it hands on to SkiaSharp.
 namespace Android.Graphics
 {
 	public partial class Rect

@@ -24,12 +24,9 @@ namespace Android.Support.V4.App
 		ViewGroup container;
 
 		public Android.App.Activity Activity { get; private set; }
-		public Context Context => Activity;
 		public View View { get; private set; }
 		public string Tag { get; private set; }
 		public int Id => containerId;
-		public bool IsAdded => Activity != null;
-		public bool IsResumed => ((StandIn.IHostedFragment)this).State == 2;
 
 		public virtual void OnAttach(Android.App.Activity activity) { }
 		public virtual void OnCreate(Bundle savedInstanceState) { }
