@@ -76,6 +76,7 @@ namespace AppLib
                     DownloadProgressMessageHandler(post.Key, -5);
                     DownloadQueue queueItem = new DownloadQueue();
                     queueItem.Key = postId;
+                    queueItem.DownloadType = 1;
                     MyDB.SaveItem<DownloadQueue>(queueItem);
                     // A worker is started only when none exists. Otherwise the running loop
                     // reaches this post through RemoveTask.

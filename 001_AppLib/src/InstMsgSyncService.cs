@@ -105,7 +105,7 @@ namespace AppLib
                             if (val == 0 || val == 2)
                             {
                                 processed++;
-                                mInstDal.ExecuteScalerValue<int>("delete from SyncUpdate where Key=?", keys[i]);
+                                mInstDal.ExecuteScalerValue<int>("delete from SyncUpdate where Key=?", keys[i] + "/el");
                             }
                         }
                         if (processed > 0)

@@ -86,6 +86,7 @@ namespace AppLib {
 		}
 	}
 	public class DownloadQueue : SQLiteTableBase {
+		public int DownloadType { get; set; }
 		public DownloadQueue() {
 		}
 	}

@@ -90,7 +90,7 @@ namespace Android.Webkit
 
 		string Resolve(string url)
 		{
-			if (Url != null && System.Uri.TryCreate(Url, UriKind.Absolute, out var baseUri) && System.Uri.TryCreate(baseUri, url, out var abs) && !System.Uri.TryCreate(url, UriKind.Absolute, out _))
+			if (Url != null && !Regex.IsMatch(url, "^[a-zA-Z][a-zA-Z0-9+.-]*:") && System.Uri.TryCreate(Url, UriKind.Absolute, out var baseUri) && System.Uri.TryCreate(baseUri, url, out var abs))
 				return abs.ToString();
 			return url;
 		}
