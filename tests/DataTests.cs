@@ -144,6 +144,7 @@ namespace Tests
 				else if (p == "flaky") Server.Reply(c, n % 2 == 1 ? 503 : 200, "again");
 				else if (p == "file") Server.Reply(c, 200, bytes);
 				else if (p == "chunked") Server.Reply(c, 200, bytes, true);
+				else if (p == "short") { c.Response.ContentLength64 = bytes.Length; c.Response.OutputStream.Write(bytes, 0, 5000); c.Response.Abort(); }
 				else Server.Reply(c, int.Parse(p));
 			});
 			var u = server.Url;
@@ -175,21 +176,24 @@ namespace Tests
 			Assert.Equal(bytes, File.ReadAllBytes(target));
 			Assert.False(File.Exists(temp));
 			Assert.Contains(reports, r => r.Item1 == "P1" && r.Item2 > 0 && r.Item2 <= 100 && r.Item3);
+			Assert.Equal((HttpStatusCode)409, InstMsgSyncService.DownloadFile(u + "short", target, "P1", null, null));
+			Assert.False(File.Exists(target));
 			Assert.Equal((HttpStatusCode)409, InstMsgSyncService.DownloadFile(u + "chunked", target, "P1", null, null));
 			Assert.Equal((HttpStatusCode)416, InstMsgSyncService.DownloadFile(u + "file", target, "P1", null, null, false, "not-the-sum"));
 			Assert.Equal((HttpStatusCode)404, InstMsgSyncService.DownloadFile(u + "404", target, "P1", null, null));
 			Assert.False(File.Exists(temp) || File.Exists(target));
 		}
 
-		// Job 16: the friend-keys command queues each key and drops the resolved ones (extras stay queued); offline at
-		// boot the sync enables the connectivity receiver and reports the alarm sync done.
+		// Job 16: the friend-keys command queues each key with its suffix, resolves it (an extras key is broadcast) and
+		// drops it; offline at boot the sync enables the connectivity receiver and reports the alarm sync done.
 		[Fact]
 		public void SyncServiceFriendKeysCommandAndOffline()
 		{
 			var dal = Start();
-			var caught = Listen(Constants.RCV_INTENT_ALRM_SYNC, Constants.RCV_INTENT_UPDATES_UI);
+			var caught = Listen(Constants.RCV_INTENT_ALRM_SYNC, Constants.RCV_INTENT_UPDATES_UI, Constants.RCV_INTENT_USER_EXTRAS_UPDATED);
 			Run(typeof(InstMsgSyncService), i => i.PutExtra("ServiceCommand", Constants.USER_FRIEND_KEYS).PutExtra(Constants.KEY_USER_FRIEND_KEYS, "k1,k2;extras;hi"));
-			Assert.Equal(new[] { "k2;extras;hi/el" }, dal.QueryRecords<SyncUpdate>("select * from SyncUpdate").Select(s => s.Key));
+			Assert.Empty(dal.QueryRecords<SyncUpdate>("select * from SyncUpdate"));
+			Assert.Equal("hi/el", caught.Of(Constants.RCV_INTENT_USER_EXTRAS_UPDATED).Single().GetStringExtra(Constants.INTENT_KEY_STATUS_MSG));
 			Assert.Single(caught.Of(Constants.RCV_INTENT_UPDATES_UI));
 			Assert.Single(caught.Of(Constants.RCV_INTENT_ALRM_SYNC));
 

@@ -916,7 +916,7 @@ namespace AppLib
 							var contentLength = response.ContentLength;
 			                using(Stream stream = response.GetResponseStream()) 	
 			                {
-								stream.ReadTimeout = 20000;
+								if (stream.CanTimeout) stream.ReadTimeout = 20000;
 								using (FileStream fileStream = File.Create(tempFilePath))
 								{
 									var buffer = new byte[4096];
