@@ -36,7 +36,7 @@ namespace Tests
 	}
 
 	/// <summary>Records the broadcasts it gets.</summary>
-	public class Catcher : BroadcastReceiver
+	public class DataCatcher : BroadcastReceiver
 	{
 		public readonly List<Intent> Got = new List<Intent>();
 		public override void OnReceive(Context context, Intent intent) { lock (Got) Got.Add(intent); }
@@ -44,13 +44,13 @@ namespace Tests
 	}
 
 	/// <summary>A loopback HTTP server on a free port; the handler answers each request.</summary>
-	sealed class Server : IDisposable
+	sealed class DataServer : IDisposable
 	{
 		readonly HttpListener listener = new HttpListener();
 		public readonly string Url;
 		public readonly ConcurrentDictionary<string, int> Hits = new ConcurrentDictionary<string, int>();
 
-		public Server(Action<HttpListenerContext, int> handle)
+		public DataServer(Action<HttpListenerContext, int> handle)
 		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -101,9 +101,9 @@ namespace Tests
 			return Dal;
 		}
 
-		static Catcher Listen(params string[] actions)
+		static DataCatcher Listen(params string[] actions)
 		{
-			var catcher = new Catcher();
+			var catcher = new DataCatcher();
 			var filter = new IntentFilter();
 			foreach (var a in actions) filter.AddAction(a);
 			LocalBroadcastManager.GetInstance(App).RegisterReceiver(catcher, filter);
@@ -137,15 +137,15 @@ namespace Tests
 		{
 			StandIn.Device.Boot(typeof(DataApp));
 			var bytes = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
-			using var server = new Server((c, n) =>
+			using var server = new DataServer((c, n) =>
 			{
 				var p = c.Request.Url.AbsolutePath.Trim('/');
-				if (p == "ok") Server.Reply(c, 200, "body");
-				else if (p == "flaky") Server.Reply(c, n % 2 == 1 ? 503 : 200, "again");
-				else if (p == "file") Server.Reply(c, 200, bytes);
-				else if (p == "chunked") Server.Reply(c, 200, bytes, true);
+				if (p == "ok") DataServer.Reply(c, 200, "body");
+				else if (p == "flaky") DataServer.Reply(c, n % 2 == 1 ? 503 : 200, "again");
+				else if (p == "file") DataServer.Reply(c, 200, bytes);
+				else if (p == "chunked") DataServer.Reply(c, 200, bytes, true);
 				else if (p == "short") { c.Response.ContentLength64 = bytes.Length; c.Response.OutputStream.Write(bytes, 0, 5000); c.Response.Abort(); }
-				else Server.Reply(c, int.Parse(p));
+				else DataServer.Reply(c, int.Parse(p));
 			});
 			var u = server.Url;
 			var cwr = new ControlledWebRequest();
@@ -213,7 +213,7 @@ namespace Tests
 			var dal = Start();
 			PlatformUtils.SetStringPreference("Login", "MobileNo", "5550100");
 			var links = new[] { "202401010800A;extras;hello", "LAST;extras;old", "202401010800A;extras;hello", "202401051230P1;recall" };
-			using var server = new Server((c, n) => Server.Reply(c, 200, c.Request.Url.AbsolutePath == "/private"
+			using var server = new DataServer((c, n) => DataServer.Reply(c, 200, c.Request.Url.AbsolutePath == "/private"
 				? "{\"updates\":[" + string.Join(",", links.Select(l => "{\"link\":\"f/" + l + "\"}")) + "]}" : "{\"updates\":[]}"));
 			dal.SaveItem(new SyncState { Key = Constants.KEY_SS_MSGSYNC, Source = server.Url + "private", PublicSource = server.Url + "public",
 				IndexToken = "202312310000", PublicIndexToken = "202312310000", LastSyncToken = "LAST;extras;old" });

@@ -16,9 +16,10 @@ namespace AppLib
 		public const string RCV_INTENT_NEW_MSG = "AppLib.NewMessage";
 		public const string RCV_INTENT_USER_EXTRAS_UPDATED = "AppLib.UserExtrasUpdated";
 
-		// Intent extras and their values ("Code" is also the extra BroadcastCompletion writes)
+		// Intent extras and their values ("Code" is also the extra BroadcastCompletion writes; the message
+		// extra is the one AppServiceBroadcastReceiver reads, so it comes from the same hidden call)
 		public const string INTENT_KEY_STATUS_CODE = "Code";
-		public const string INTENT_KEY_STATUS_MSG = "Message";
+		public static readonly string INTENT_KEY_STATUS_MSG = ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(7498);
 		public const string INTENT_KEY_STATUS = "Status";
 		public const string INTENT_VAL_SUCCESS = "Success";
 		public const string INTENT_VAL_NEW_MSG_MSG = "You have ";
