@@ -48,7 +48,6 @@ namespace Tests
 			Device.WaitIdle();
 			Assert.Equal(Constants.RCV_INTENT_NEW_MSG, got.Last().Action);
 			Assert.All(got, g => Assert.True(g.OnUi));
-			System.Console.WriteLine("DBG " + string.Join("|", Device.Crashes) + " LOG " + string.Join("\n", Device.Log.TakeLast(10)));
 			Assert.Equal(new[] { text }, Screen.Toasts);
 			Assert.Empty(Device.Crashes);
 		}
