@@ -68,33 +68,20 @@ namespace StandIn
 			}
 		}
 	}
-}
 
-namespace Android.App
-{
-	public partial class Activity
+	/// <summary>The lifecycle shared by the framework's and the support library's Fragment.</summary>
+	public partial class FragmentBase : Java.Lang.Object, IHostedFragment
 	{
-		StandIn.FragmentHost fragmentHost;
-		internal StandIn.FragmentHost FragmentHost => fragmentHost ??= new StandIn.FragmentHost(this);
-
-		public FragmentManager FragmentManager => new FragmentManager(FragmentHost);
-
-		/// <summary>Called by the activity lifecycle: "create", "start", "resume", "pause", "stop", "destroy".</summary>
-		internal void DispatchFragments(string stage) => FragmentHost.Dispatch(stage);
-	}
-
-	public partial class Fragment : Java.Lang.Object, StandIn.IHostedFragment
-	{
-		int StandIn.IHostedFragment.State { get; set; } = -1;
+		int IHostedFragment.State { get; set; } = -1;
 		int containerId;
 		ViewGroup container;
 
-		public Activity Activity { get; private set; }
+		public Android.App.Activity Activity { get; private set; }
 		public View View { get; private set; }
 		public string Tag { get; private set; }
 		public int Id => containerId;
 
-		public virtual void OnAttach(Activity activity) { }
+		public virtual void OnAttach(Android.App.Activity activity) { }
 		public virtual void OnCreate(Bundle savedInstanceState) { }
 		public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
 		public virtual void OnActivityCreated(Bundle savedInstanceState) { }
@@ -108,10 +95,10 @@ namespace Android.App
 
 		public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 
-		int StandIn.IHostedFragment.ContainerId => containerId;
-		void StandIn.IHostedFragment.Place(Activity host, int id, string tag) { containerId = id; Tag = tag; }
+		int IHostedFragment.ContainerId => containerId;
+		void IHostedFragment.Place(Android.App.Activity host, int id, string tag) { containerId = id; Tag = tag; }
 
-		void StandIn.IHostedFragment.StepUp(int toState, Activity host, ViewGroup parent)
+		void IHostedFragment.StepUp(int toState, Android.App.Activity host, ViewGroup parent)
 		{
 			switch (toState)
 			{
@@ -129,7 +116,7 @@ namespace Android.App
 			}
 		}
 
-		void StandIn.IHostedFragment.StepDown(int fromState)
+		void IHostedFragment.StepDown(int fromState)
 		{
 			switch (fromState)
 			{
@@ -147,26 +134,53 @@ namespace Android.App
 		}
 	}
 
-	public partial class FragmentManager : Java.Lang.Object
+	public partial class FragmentManagerBase<TFragment> : Java.Lang.Object where TFragment : FragmentBase
 	{
-		readonly StandIn.FragmentHost host;
-		internal FragmentManager(StandIn.FragmentHost host) { this.host = host; }
+		private protected readonly FragmentHost host;
+		private protected FragmentManagerBase(FragmentHost host) { this.host = host; }
 
-		public FragmentTransaction BeginTransaction() => new FragmentTransaction(host);
-		public Fragment FindFragmentById(int id) => host.Added.OfType<Fragment>().LastOrDefault(f => f.Id == id);
-		public Fragment FindFragmentByTag(string tag) => host.Added.OfType<Fragment>().LastOrDefault(f => f.Tag == tag);
+		public TFragment FindFragmentById(int id) => host.Added.OfType<TFragment>().LastOrDefault(f => f.Id == id);
+		public TFragment FindFragmentByTag(string tag) => host.Added.OfType<TFragment>().LastOrDefault(f => f.Tag == tag);
 	}
 
 	/// <summary>Adds and removes fragments; Commit posts the changes to the UI thread, as the device does.</summary>
-	public partial class FragmentTransaction : Java.Lang.Object
+	public partial class FragmentTransactionBase<TFragment, TTransaction> : Java.Lang.Object
+		where TFragment : FragmentBase where TTransaction : FragmentTransactionBase<TFragment, TTransaction>
 	{
-		readonly StandIn.FragmentHost host;
+		readonly FragmentHost host;
 		readonly List<System.Action> ops = new List<System.Action>();
-		internal FragmentTransaction(StandIn.FragmentHost host) { this.host = host; }
+		private protected FragmentTransactionBase(FragmentHost host) { this.host = host; }
 
-		public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
-		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) { ops.Add(() => host.Add(fragment, containerViewId, tag)); return this; }
-		public FragmentTransaction Remove(Fragment fragment) { ops.Add(() => host.Remove(fragment)); return this; }
+		public TTransaction Add(int containerViewId, TFragment fragment) => Add(containerViewId, fragment, null);
+		public TTransaction Add(int containerViewId, TFragment fragment, string tag) { ops.Add(() => host.Add(fragment, containerViewId, tag)); return (TTransaction)this; }
+		public TTransaction Remove(TFragment fragment) { ops.Add(() => host.Remove(fragment)); return (TTransaction)this; }
 		public int Commit() { StandIn.Device.Post(() => ops.ForEach(o => o())); return 0; }
+	}
+}
+
+namespace Android.App
+{
+	public partial class Activity
+	{
+		StandIn.FragmentHost fragmentHost;
+		internal StandIn.FragmentHost FragmentHost => fragmentHost ??= new StandIn.FragmentHost(this);
+
+		public FragmentManager FragmentManager => new FragmentManager(FragmentHost);
+
+		/// <summary>Called by the activity lifecycle: "create", "start", "resume", "pause", "stop", "destroy".</summary>
+		internal void DispatchFragments(string stage) => FragmentHost.Dispatch(stage);
+	}
+
+	public partial class Fragment : StandIn.FragmentBase { }
+
+	public partial class FragmentManager : StandIn.FragmentManagerBase<Fragment>
+	{
+		internal FragmentManager(StandIn.FragmentHost host) : base(host) { }
+		public FragmentTransaction BeginTransaction() => new FragmentTransaction(host);
+	}
+
+	public partial class FragmentTransaction : StandIn.FragmentTransactionBase<Fragment, FragmentTransaction>
+	{
+		internal FragmentTransaction(StandIn.FragmentHost host) : base(host) { }
 	}
 }
