@@ -129,6 +129,12 @@ namespace Tests
 			Assert.StartsWith(Path.Combine(StandIn.Device.DataDir, "files") + "/", path);
 			Assert.Equal(path, dal.Database.DatabasePath);
 			Assert.True(File.Exists(path));
+			// An existing version 1 database is upgraded step by step to version 3.
+			dal.Database.DropTable<MessageSyncHash>();
+			dal.SaveItem(new DbInfo { Key = Hidden.xXnHeYExGd(416), Version = 1 });
+			dal.InitializeDb();
+			Assert.Equal(3, dal.GetItem<DbInfo>(Hidden.xXnHeYExGd(416)).Version);
+			Assert.Equal(0, dal.Database.Table<MessageSyncHash>().Count());
 		}
 
 		// Job 16: the static HTTP helpers' results, the retry after a reset, and the download through the temp file.

@@ -106,13 +106,13 @@ namespace Android.Content
 
 	public partial class Intent : Java.Lang.Object
 	{
-		public const string ActionView = "android.intent.action.VIEW";
-		public const string ActionSend = "android.intent.action.SEND";
-		public const string ActionChooser = "android.intent.action.CHOOSER";
-		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-		public const string ExtraText = "android.intent.extra.TEXT";
-		public const string ExtraIntent = "android.intent.extra.INTENT";
-		public const string ExtraTitle = "android.intent.extra.TITLE";
+		public const string ActionView = "intent.action.VIEW";
+		public const string ActionSend = "intent.action.SEND";
+		public const string ActionChooser = "intent.action.CHOOSER";
+		public const string ActionGetContent = "intent.action.GET_CONTENT";
+		public const string ExtraText = "intent.extra.TEXT";
+		public const string ExtraIntent = "intent.extra.INTENT";
+		public const string ExtraTitle = "intent.extra.TITLE";
 
 		Bundle extras;
 

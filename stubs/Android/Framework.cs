@@ -125,12 +125,12 @@ namespace Android
 	{
 		public partial class Id
 		{
-			public const int Home = 16908332;
+			public const int Home = 0x01000001;
 		}
 
 		public partial class Layout
 		{
-			public const int SimpleSpinnerDropDownItem = 17367049;
+			public const int SimpleSpinnerDropDownItem = 0x01000002;
 		}
 	}
 }
