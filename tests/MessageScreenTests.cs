@@ -41,6 +41,13 @@ namespace Tests
 			Assert.True(broken.IsDestroyed);
 			Assert.Empty(Device.PermissionRequests);
 
+			Device.DeniedPermissions.Add(Android.Manifest.Permission.ReadExternalStorage);
+			var refused = Start(typeof(FileMessageActivity), Utils.EncryptSessionString(GoodToken));
+			Assert.Equal(Resource1.permission_denied_readwrite_extstorage, Screen.Toasts.Last());
+			Assert.True(refused.IsDestroyed);
+			Device.DeniedPermissions.Clear();
+			Device.PermissionRequests.Clear();
+
 			CrossFilePicker.NextPick = new FileData("notes.txt", new byte[] { 1, 2, 3 });
 			var screen = Start(typeof(FileMessageActivity), Utils.EncryptSessionString(GoodToken));
 			Assert.Equal(new[] { Android.Manifest.Permission.ReadExternalStorage }, Device.PermissionRequests.Single());

@@ -41,9 +41,9 @@ namespace AppLib {
 	/// <summary>
 	/// Finds the public method that the fragment class declares under the action's name (no
 	/// property accessor or lifecycle override) and runs it on the UI thread: arguments in order
-	/// from args, the callback where the method takes a CallbackContext, the default where the page left an argument out. The text that
-	/// EncryptData/DecryptData return goes back through the callback. An unknown action gives
-	/// false.
+	/// from args, the callback where the method takes a CallbackContext, the default where the
+	/// page left an argument out. The text that EncryptData/DecryptData return goes back through
+	/// the callback. An unknown action gives false.
 	/// </summary>
 	static class BridgeCall {
 		public static bool Run(Type fragmentType, object fragment, Activity activity, string action, JSONArray args, CallbackContext callbackContext) {

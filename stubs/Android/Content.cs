@@ -44,9 +44,6 @@ namespace Android.Content
 
 		public Java.IO.File FilesDir => Folder(StandIn.Device.FilesDir);
 		public Java.IO.File CacheDir => Folder(StandIn.Device.CacheDir);
-		public Java.IO.File ExternalCacheDir => Folder(Path.Combine(StandIn.Device.ExternalStorageDir, "Android", "data", PackageName, "cache"));
-		public Java.IO.File GetExternalFilesDir(string type) =>
-			Folder(Path.Combine(StandIn.Device.ExternalStorageDir, "Android", "data", PackageName, "files", type ?? ""));
 
 		static Java.IO.File Folder(string path)
 		{
@@ -109,7 +106,6 @@ namespace Android.Content
 		public const string ActionView = "intent.action.VIEW";
 		public const string ActionSend = "intent.action.SEND";
 		public const string ActionChooser = "intent.action.CHOOSER";
-		public const string ActionGetContent = "intent.action.GET_CONTENT";
 		public const string ExtraText = "intent.extra.TEXT";
 		public const string ExtraIntent = "intent.extra.INTENT";
 		public const string ExtraTitle = "intent.extra.TITLE";
@@ -143,9 +139,7 @@ namespace Android.Content
 		public Intent SetType(string type) { Type = type; Data = null; return this; }
 		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
 		public Intent SetClass(Context packageContext, Type cls) { Component = new ComponentName(packageContext, cls); return this; }
-		public Intent SetComponent(ComponentName component) { Component = component; return this; }
 		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
 		Bundle Put() => extras ??= new Bundle();
 		public Intent PutExtra(string name, string value) { Put().PutString(name, value); return this; }
@@ -156,16 +150,10 @@ namespace Android.Content
 		public Intent PutExtra(string name, double value) { Put().PutDouble(name, value); return this; }
 		public Intent PutExtra(string name, string[] value) { Put().PutStringArray(name, value); return this; }
 		public Intent PutExtra(string name, Java.Lang.Object value) { Put().PutObject(name, value); return this; }
-		public Intent PutExtras(Bundle values) { Put().PutAll(values); return this; }
 
-		public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
 		public string GetStringExtra(string name) => extras?.GetString(name);
 		public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
 		public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
-		public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
-		public float GetFloatExtra(string name, float defaultValue) => extras == null ? defaultValue : extras.GetFloat(name, defaultValue);
-		public double GetDoubleExtra(string name, double defaultValue) => extras == null ? defaultValue : extras.GetDouble(name, defaultValue);
-		public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
 		public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetObject(name);
 
 		/// <summary>The system's app chooser for <paramref name="target"/>.</summary>
@@ -187,8 +175,6 @@ namespace Android.Content
 
 		public int Priority { get; set; }
 		public void AddAction(string action) => actions.Add(action);
-		public bool HasAction(string action) => actions.Contains(action);
-		public int CountActions() => actions.Count;
 		internal bool Matches(Intent intent) => intent.Action != null && actions.Contains(intent.Action);
 	}
 
@@ -416,8 +402,6 @@ namespace Android.Content.PM
 	{
 		public void SetComponentEnabledSetting(ComponentName componentName, ComponentEnabledState newState, ComponentEnableOption flags) =>
 			StandIn.Device.SetComponentState(componentName, newState);
-
-		public ComponentEnabledState GetComponentEnabledSetting(ComponentName componentName) => StandIn.Device.GetComponentState(componentName);
 	}
 }
 

@@ -140,7 +140,6 @@ namespace StandIn
 		private protected FragmentManagerBase(FragmentHost host) { this.host = host; }
 
 		public TFragment FindFragmentById(int id) => host.Added.OfType<TFragment>().LastOrDefault(f => f.Id == id);
-		public TFragment FindFragmentByTag(string tag) => host.Added.OfType<TFragment>().LastOrDefault(f => f.Tag == tag);
 	}
 
 	/// <summary>Adds and removes fragments; Commit posts the changes to the UI thread, as the device does.</summary>

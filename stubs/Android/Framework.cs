@@ -1,6 +1,6 @@
 // Stand-in for the Android framework's smaller parts the app names: Android.Provider (documents and media store
 // URIs), Android.Database (cursors over the content resolver's rows), Android.Util (attribute sets, display
-// metrics), Android.Preferences (default shared preferences), Android.Manifest / Android.Resource (the platform's
+// metrics), Android.Preferences (imported only), Android.Manifest / Android.Resource (the platform's
 // permission names and resource ids), Android.Bluetooth (imported only).
 using System;
 using System.Collections.Generic;
@@ -104,9 +104,6 @@ namespace Android.Preferences
 {
 	public static partial class PreferenceManager
 	{
-		/// <summary>The app's default preferences file (&lt;package&gt;_preferences).</summary>
-		public static ISharedPreferences GetDefaultSharedPreferences(Context context) =>
-			context.GetSharedPreferences(context.PackageName + "_preferences", FileCreationMode.Private);
 	}
 }
 
@@ -140,6 +137,5 @@ namespace Android.Bluetooth
 	/// <summary>The device has no Bluetooth to offer (the app only imports the namespace).</summary>
 	public partial class BluetoothAdapter : Java.Lang.Object
 	{
-		public static BluetoothAdapter DefaultAdapter => null;
 	}
 }

@@ -92,14 +92,7 @@ namespace Java.IO
 		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 		public string Name => System.IO.Path.GetFileName(Path);
 		public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
-		public bool IsDirectory => System.IO.Directory.Exists(Path);
 		public long Length() => System.IO.File.Exists(Path) ? new System.IO.FileInfo(Path).Length : 0;
-		public bool Mkdirs()
-		{
-			if (System.IO.Directory.Exists(Path)) return false;
-			System.IO.Directory.CreateDirectory(Path);
-			return true;
-		}
 		public override string ToString() => Path;
 	}
 

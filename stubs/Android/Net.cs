@@ -37,9 +37,6 @@ namespace Android.Net
 
 		public static Uri Parse(string uriString) => new Uri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
 
-		public static Uri FromFile(Java.IO.File file) =>
-			new Uri("file://" + string.Join("/", file.AbsolutePath.Split('/').Select(System.Uri.EscapeDataString)));
-
 		public string Scheme { get; }
 		public string Authority { get; }
 		public string Host => Authority?.Split('@').Last().Split(':')[0];
@@ -48,7 +45,6 @@ namespace Android.Net
 		public string Query { get; }
 		public string Fragment { get; }
 		public IList<string> PathSegments => EncodedPath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(System.Uri.UnescapeDataString).ToList();
-		public string LastPathSegment => PathSegments.LastOrDefault();
 
 		public override string ToString() => text;
 		public override bool Equals(object obj) => obj is Uri u && u.text == text;
@@ -62,7 +58,6 @@ namespace Android.Net
 		internal NetworkInfo(ConnectivityType type) { Type = type; }
 		public ConnectivityType Type { get; }
 		public bool IsConnected => true;
-		public bool IsConnectedOrConnecting => true;
 	}
 
 	/// <summary>Reports the connection the device is set to (StandIn.Device.SetNetwork).</summary>
@@ -84,6 +79,5 @@ namespace Android.Net.Wifi
 	/// <summary>The Wi-Fi service (the app imports the namespace; the connection itself is ConnectivityManager's).</summary>
 	public partial class WifiManager : Java.Lang.Object
 	{
-		public bool IsWifiEnabled => StandIn.Device.Network == StandIn.Network.WiFi;
 	}
 }

@@ -17,8 +17,6 @@ namespace Android.OS
 		public Bundle(Bundle b) { if (b != null) PutAll(b); }
 
 		public int Size() { lock (values) return values.Count; }
-		public bool IsEmpty => Size() == 0;
-		public ICollection<string> KeySet() { lock (values) return values.Keys.ToList(); }
 		public bool ContainsKey(string key) { lock (values) return values.ContainsKey(key); }
 		public void Remove(string key) { lock (values) values.Remove(key); }
 		public void Clear() { lock (values) values.Clear(); }
@@ -39,7 +37,6 @@ namespace Android.OS
 		public void PutFloat(string key, float value) => Put(key, value);
 		public void PutDouble(string key, double value) => Put(key, value);
 		public void PutStringArray(string key, string[] value) => Put(key, value?.ToArray());
-		public void PutBundle(string key, Bundle value) => Put(key, value);
 		internal void PutObject(string key, Java.Lang.Object value) => Put(key, value);
 
 		public string GetString(string key) => Get<string>(key, null);
@@ -55,7 +52,6 @@ namespace Android.OS
 		public double GetDouble(string key) => Get(key, 0d);
 		public double GetDouble(string key, double defaultValue) => Get(key, defaultValue);
 		public string[] GetStringArray(string key) => Get<string[]>(key, null);
-		public Bundle GetBundle(string key) => Get<Bundle>(key, null);
 		internal Java.Lang.Object GetObject(string key) => Get<Java.Lang.Object>(key, null);
 	}
 
@@ -103,7 +99,6 @@ namespace Android.OS
 			public WakeLockFlags Level => Flags & (WakeLockFlags)0xFFFF;
 			public string Tag { get; }
 			public int HeldCount { get { lock (this) return held; } }
-			public bool IsHeld => HeldCount > 0;
 
 			public void Acquire() { lock (this) held++; }
 

@@ -64,7 +64,6 @@ namespace Org.Apache.Cordova
 		public void ClearCache(bool includeDiskFiles) { Engine.ClearCache(); }
 		public void ClearHistory() { Engine.ClearHistory(); }
 		public bool CanGoBack() => Engine.CanGoBack();
-		public bool BackHistory() => Engine.GoBack();
 
 		public void HandleDestroy()
 		{

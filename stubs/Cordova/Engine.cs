@@ -43,13 +43,6 @@ namespace Org.Apache.Cordova.Engine
 		internal void ClearCache() { webView.ClearCache(true); }
 		internal void ClearHistory() { webView.ClearHistory(); }
 		internal bool CanGoBack() => webView.CanGoBack();
-		internal bool GoBack()
-		{
-			if (!webView.CanGoBack())
-				return false;
-			webView.GoBack();
-			return true;
-		}
 		internal void Destroy() { webView.Destroy(); }
 	}
 

@@ -41,7 +41,6 @@ namespace Org.Json
 				throw new JSONException("Value at " + index + " is null.");
 			return value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
-		public string OptString(int index, string fallback = "") => IsNull(index) ? fallback : GetString(index);
 		public int GetInt(int index) => (int)GetDouble(index);
 		public long GetLong(int index) => (long)GetDouble(index);
 		public double GetDouble(int index)

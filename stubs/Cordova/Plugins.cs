@@ -70,7 +70,6 @@ namespace Org.Apache.Cordova
 		public CallbackContext(string callbackId, CordovaWebViewImpl webView) { CallbackId = callbackId; WebView = webView; }
 		public string CallbackId { get; }
 		public CordovaWebViewImpl WebView { get; }
-		public bool IsFinished { get { lock (results) return finished; } }
 		bool finished;
 
 		/// <summary>Every result that reached the page, in order.</summary>
@@ -111,6 +110,5 @@ namespace Org.Apache.Cordova
 		public bool Contains(string name) => prefs.ContainsKey(name);
 		public string GetString(string name, string defaultValue) => prefs.TryGetValue(name, out var v) ? v : defaultValue;
 		public bool GetBoolean(string name, bool defaultValue) => prefs.TryGetValue(name, out var v) && bool.TryParse(v, out var b) ? b : defaultValue;
-		public int GetInteger(string name, int defaultValue) => prefs.TryGetValue(name, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Android device that runs the app (namespace StandIn): its main (UI) thread with a message queue
 // and SynchronizationContext, the activity stack and service records that the system keeps, the broadcast routes,
-// and the device's settings (SDK level, network, orientation, permission and activity-result answers) and records
+// and the device's settings (SDK level, network, orientation, activity-result answers) and records
 // (intents handed to other apps, wake locks, log, crashes). Tests and the start program drive the device through it.
 using System;
 using System.Collections.Generic;
@@ -240,9 +240,8 @@ namespace StandIn
 
 		/// <summary>Runtime permissions granted to the app.</summary>
 		public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
-		/// <summary>What the user answers when asked for a permission (true = allow); missing = GrantWhenAsked.</summary>
-		public static Dictionary<string, bool> PermissionAnswers { get; } = new Dictionary<string, bool>();
-		public static bool GrantWhenAsked { get; set; } = true;
+		/// <summary>Permissions the user refuses when asked; any other is allowed.</summary>
+		public static HashSet<string> DeniedPermissions { get; } = new HashSet<string>();
 		/// <summary>The permission requests the app made, in order.</summary>
 		public static List<string[]> PermissionRequests { get; } = new List<string[]>();
 
@@ -287,9 +286,8 @@ namespace StandIn
 				lock (WakeLocks) WakeLocks.Clear();
 				ActivityAnswers.Clear();
 				GrantedPermissions.Clear();
-				PermissionAnswers.Clear();
+				DeniedPermissions.Clear();
 				PermissionRequests.Clear();
-				GrantWhenAsked = true;
 				OtherAppHandles = _ => true;
 				SdkInt = 28;
 				network = Network.WiFi;
@@ -360,8 +358,6 @@ namespace StandIn
 
 		static readonly List<Activity> activities = new List<Activity>();
 
-		/// <summary>The activity stack, bottom first.</summary>
-		public static List<Activity> Activities { get { lock (state) return activities.ToList(); } }
 		/// <summary>The activity on top (the one the user sees), or null.</summary>
 		public static Activity CurrentActivity { get { lock (state) return activities.LastOrDefault(); } }
 
@@ -487,7 +483,7 @@ namespace StandIn
 			activity.PerformDestroy();
 		}
 
-		/// <summary>The system's permission dialog: the activity pauses, the user answers, the activity gets the result and resumes.</summary>
+		/// <summary>The system's permission dialog: the activity pauses, the user allows or refuses, the activity gets the result and resumes.</summary>
 		internal static void AskPermissions(Activity activity, string[] permissions, int requestCode)
 		{
 			lock (PermissionRequests) PermissionRequests.Add(permissions.ToArray());
@@ -496,9 +492,9 @@ namespace StandIn
 				if (activity.LifeState == Activity.Life.Resumed) activity.PerformPause();
 				var results = permissions.Select(p =>
 				{
-					var granted = GrantedPermissions.Contains(p) || (PermissionAnswers.TryGetValue(p, out var allow) ? allow : GrantWhenAsked);
-					if (granted) GrantedPermissions.Add(p);
-					return granted ? Permission.Granted : Permission.Denied;
+					if (DeniedPermissions.Contains(p)) return Permission.Denied;
+					GrantedPermissions.Add(p);
+					return Permission.Granted;
 				}).ToArray();
 				activity.OnRequestPermissionsResult(requestCode, permissions, results);
 				if (activity.LifeState == Activity.Life.Paused && !activity.IsFinishing) activity.PerformResume();

@@ -50,9 +50,6 @@ namespace StandIn
 		/// <summary>The user drags a seek bar's thumb to <paramref name="progress"/> and lets go.</summary>
 		public static void Drag(SeekBar bar, int progress) => Device.RunOnUi(() => bar.Drag(progress));
 
-		/// <summary>The user picks the item at <paramref name="position"/> of a spinner or list.</summary>
-		public static void Pick(AdapterView view, int position) => Device.RunOnUi(() => view.SetSelection(position));
-
 		/// <summary>
 		/// The back key, as the device routes it: to the edit field holding the keyboard (pre-IME key events, then the
 		/// keyboard goes down), else to the dialog on top (cancels it when cancelable). Returns whether it was taken

@@ -58,8 +58,6 @@ namespace Android.Webkit
 			StandIn.Device.RunOnUi(() => { navigation++; IsLoading = false; });
 		}
 
-		public void Reload() { if (Url != null) StandIn.Device.RunOnUi(() => Navigate(Url, false)); }
-
 		public void ClearHistory()
 		{
 			StandIn.Device.RunOnUi(() =>

@@ -55,7 +55,6 @@ namespace Android.Webkit
 	{
 		public bool Proceeded { get; private set; }
 		public bool Cancelled { get; private set; }
-		public void Proceed() { Proceeded = true; }
 		public void Cancel() { Cancelled = true; }
 	}
 }
