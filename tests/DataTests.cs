@@ -264,7 +264,8 @@ namespace Tests
 			Assert.Equal(0, StandIn.Device.HeldWakeLocks(Android.OS.WakeLockFlags.Partial));
 		}
 
-		// Job 25: connection type, unread count, sync pending, passcode and the reset of partly processed posts.
+		// Job 25: connection type, unread count (raised by each new unread post saved), sync pending, passcode and the
+		// reset of partly processed posts.
 		[Fact]
 		public void GlobalCountersSettingsAndQueueReset()
 		{
@@ -275,8 +276,9 @@ namespace Tests
 			StandIn.Device.SetNetwork(StandIn.Network.None);
 			Assert.Equal((int)Enums.ConnectionMode.None, Global.GetInternetConnectionType());
 
-			Global.IncrementUnreadMessageCount();
-			Global.IncrementUnreadMessageCount();
+			Assert.True(InstMsgSyncService.AddPost(new Post { Key = "U1" }, dal));
+			Assert.True(InstMsgSyncService.AddPost(new Post { Key = "U2" }, dal));
+			Assert.True(InstMsgSyncService.AddPost(new Post { Key = "R3", IsRead = true }, dal));
 			Assert.Equal(2, Global.GetUnreadMesageCount());
 			Global.ResetUnreadMessageCount();
 			Assert.Equal(0, Global.GetUnreadMesageCount());

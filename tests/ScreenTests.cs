@@ -275,6 +275,7 @@ namespace Tests
 			var plain = Launch("toolbar");
 			Assert.True(plain.SupportActionBar.DisplayHomeAsUpEnabled);
 			Screen.Tap(plain.FindViewById<Android.Support.V7.Widget.Toolbar>(ScreenRes.Id.toolbar).HomeButton);
+			Device.WaitIdle();
 			Assert.True(plain.IsFinishing);
 			Assert.Same(screen, Device.CurrentActivity);
 			Assert.Empty(Device.Crashes);

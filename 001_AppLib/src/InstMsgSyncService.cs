@@ -1024,13 +1024,14 @@ namespace AppLib
 
         public static bool AddPost(Post post, InstituteDal dal)
         {
-            // The result of SaveItem is read as: 0 means nothing was saved, and 1 means a new row
-            // was added. Only new unread posts raise the unread count.
+            // SaveItem returns the saved record's ID, 0 when nothing was saved. A post whose ID was
+            // 0 before the save is new, and only new unread posts raise the unread count.
+            var isNew = post.ID == 0;
             var result = dal.SaveItem<Post>(post);
             if (result == 0)
                 return false;
 
-            if (result == 1 && !post.IsRead)
+            if (isNew && !post.IsRead)
                 Global.IncrementUnreadMessageCount();
 
             return true;
