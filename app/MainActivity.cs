@@ -43,7 +43,8 @@ namespace DortaZaApp
 		{
 			base.OnResume();
 			var filter = new IntentFilter();
-			foreach (var action in new[] { Constants.RCV_INTENT_SYNC_STARTED, Constants.RCV_INTENT_ALRM_SYNC, Constants.RCV_INTENT_SYNC_FAILED, Constants.RCV_INTENT_UPDATES_UI, Constants.RCV_INTENT_NETWORK_SETTINGS, Constants.RCV_INTENT_NEW_MSG })
+			foreach (var action in new[] { Constants.RCV_INTENT_SYNC_STARTED, Constants.RCV_INTENT_ALRM_SYNC, Constants.RCV_INTENT_SYNC_FAILED,
+				Constants.RCV_INTENT_UPDATES_UI, Constants.RCV_INTENT_NETWORK_SETTINGS, Constants.RCV_INTENT_NEW_MSG })
 				filter.AddAction(action);
 			syncReceiver = new AppServiceBroadcastReceiver(this, (action, code, intent) => true);
 			LocalBroadcastManager.GetInstance(this).RegisterReceiver(syncReceiver, filter);

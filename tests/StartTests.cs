@@ -35,7 +35,8 @@ namespace Tests
 			lock (GcmPubSub.Subscriptions) Assert.Contains((token, "/topics/demo"), GcmPubSub.Subscriptions);
 			Assert.True(Device.IsComponentEnabled(typeof(InternetChangeBCReceiver)));
 			var syncStarts = 0;
-			LocalBroadcastManager.GetInstance(main).RegisterReceiver(new AppServiceBroadcastReceiver(main, (action, code, intent) => { syncStarts++; return false; }), new IntentFilter(Constants.RCV_INTENT_SYNC_STARTED));
+			var counter = new AppServiceBroadcastReceiver(main, (action, code, intent) => { syncStarts++; return false; });
+			LocalBroadcastManager.GetInstance(main).RegisterReceiver(counter, new IntentFilter(Constants.RCV_INTENT_SYNC_STARTED));
 			Device.SetNetwork(Network.WiFi);
 			Device.WaitIdle();
 			Assert.Equal(1, syncStarts);
