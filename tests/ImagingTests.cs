@@ -100,6 +100,8 @@ namespace Tests
 			var before = File.ReadAllBytes(png);
 			Assert.True(Imaging.CompressImageEx(png));
 			Assert.Equal(before, File.ReadAllBytes(png));
+			// A file that cannot be read is not reported as compressed.
+			Assert.False(Imaging.CompressImageEx(Path.Combine(dir, "gone.jpg")));
 
 			Directory.Delete(dir, true);
 		}

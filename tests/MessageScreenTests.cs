@@ -55,9 +55,21 @@ namespace Tests
 			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(copy));
 			var dialog = Screen.TopDialog;
 			Assert.Equal("To 3B\nSend file: notes.txt ?", dialog.Message);
+			// The user visits another app and comes back: the question is still there.
+			Device.RunOnUi(() => screen.StartActivityForResult(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://example.com/")), 9));
+			Device.WaitIdle();
+			Assert.Same(dialog, Screen.TopDialog);
 			dialog.Tap("Cancel");
 			Device.WaitIdle();
 			Assert.True(screen.IsDestroyed);
+
+			// A name given with a folder part is copied into temp storage under its name alone.
+			CrossFilePicker.NextPick = new FileData("Documents/report.txt", new byte[] { 4 });
+			screen = Start(typeof(FileMessageActivity), Utils.EncryptSessionString(GoodToken));
+			Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(Path.Combine(TempFolder, "report.txt")));
+			Assert.Equal("To 3B\nSend file: report.txt ?", Screen.TopDialog.Message);
+			Screen.TopDialog.Tap("Cancel");
+			Device.WaitIdle();
 
 			CrossFilePicker.NextPick = new FileData("big.bin", new byte[10485761]);
 			screen = Start(typeof(FileMessageActivity), Utils.EncryptSessionString(GoodToken));

@@ -160,6 +160,10 @@ namespace Tests
 			Call(host.Web, "SetLocalResource", "box", "style", "plain text");
 			Assert.Equal("plain text", Call(host.Web, "GetLocalResource", "box", "style"));
 			Assert.Equal("abc", Call(host.Web, "DecryptData", Call(host.Web, "EncryptData", "abc")));
+			// An asset is handed over byte for byte, binary and non-ASCII alike.
+			var asset = new byte[] { 0x89, 0x50, 0x00, 0xC3, 0xA9, 0xFF };
+			File.WriteAllBytes(Path.Combine(Device.AssetsDir, "www", "logo.png"), asset);
+			Assert.Equal(asset, fragment.GetLocalAssetFile("www/logo.png"));
 			Call(host.Web, "SetClipboardText", "copied");
 			Assert.Equal("copied", Call(host.Web, "GetClipboardText"));
 

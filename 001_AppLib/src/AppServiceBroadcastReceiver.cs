@@ -6,7 +6,8 @@ namespace AppLib {
 
 	public delegate bool ApiCallback(string action, int code, Intent intent);
 
-	[BroadcastReceiver]
+	// Registered by a screen with its callback; the system never builds it through the empty constructor.
+	[BroadcastReceiver(Enabled = false)]
 	public class AppServiceBroadcastReceiver : BroadcastReceiver {
 		readonly ApiCallback callback;
 		readonly Activity activity;

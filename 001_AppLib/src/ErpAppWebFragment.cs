@@ -610,12 +610,11 @@ namespace AppLib
         {
             try
             {
-                string contents = null;
-
-                using (StreamReader sr = new StreamReader(this.RootActivity.Assets.Open(assetFilePath)))
+                using (Stream stream = this.RootActivity.Assets.Open(assetFilePath))
+                using (MemoryStream contents = new MemoryStream())
                 {
-                    contents = sr.ReadToEnd();
-                    return System.Text.Encoding.ASCII.GetBytes(contents);
+                    stream.CopyTo(contents);
+                    return contents.ToArray();
                 }
             }
             catch (Exception ex)

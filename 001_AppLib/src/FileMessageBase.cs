@@ -69,11 +69,12 @@ namespace AppLib
             }
         }
 
-        protected override void OnStop()
+        protected override void OnDestroy()
         {
-            base.OnStop();
+            base.OnDestroy();
 
-            // Dismissing on stop keeps the dialog window from outliving the visible activity.
+            // Dismissing on destroy keeps the dialog window from outliving the activity; a screen
+            // that only stopped keeps it for the user's return.
             if (_dialog != null)
             {
                 _dialog.Dismiss();
@@ -170,7 +171,8 @@ namespace AppLib
 
                 if (file != null)
                 {
-                    string fileName = file.FileName;
+                    // Only the name part is kept, so the copy stays inside temp storage.
+                    string fileName = Path.GetFileName(file.FileName);
                     // The picked file is copied into temp storage under its own name, so a second
                     // pick with the same name overwrites the earlier copy.
                     string dstFilePath = Path.Combine(@_tempStoragePath, fileName);
@@ -195,7 +197,7 @@ namespace AppLib
                     ((Android.Support.V7.App.AlertDialog.Builder)_dialog).SetPositiveButton("Send", (sender, args) =>
                     {
                         MessageAttachFileAsync(ThisActivity, fileName, dstFilePath);
-                        // Clearing the field keeps OnStop from dismissing a dialog that has
+                        // Clearing the field keeps OnDestroy from dismissing a dialog that has
                         // already closed.
                         _dialog = null;
                     });

@@ -115,12 +115,12 @@ namespace AppLib
             this.IsOnResumeCompleted = true;
         }
 
-        protected override void OnStop()
+        protected override void OnDestroy()
         {
             do
             {
-                base.OnStop();
-                // The dialog is dismissed when the screen stops so it does not outlive the
+                base.OnDestroy();
+                // The dialog is dismissed when the screen is destroyed so it does not outlive the
                 // activity's window. Both buttons clear the reference, so a dialog already
                 // answered is not dismissed again.
                 if (this._PromptDialog == null)

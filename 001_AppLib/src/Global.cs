@@ -335,7 +335,7 @@ namespace AppLib
                     srcBmp.Dispose();
                 }
             }
-            catch { }
+            catch { return false; }
 
             return true;
         }

@@ -769,6 +769,12 @@ namespace AppLib
         {
             // 5 M limit for image size
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(imgFilePath);
+            // A render that was deleted on stop or never finished leaves no file to send.
+            if (!fileInfo.Exists)
+            {
+                Android.Widget.Toast.MakeText(this, ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(8750), ToastLength.Short).Show();
+                return false;
+            }
             // 5242880 bytes is 5 × 1024 × 1024, the 5 MB limit. The check runs before any network
             // call.
             if (fileInfo.Length > 5242880L)
