@@ -503,7 +503,7 @@ namespace AppLib
                     this.BroadcastCompletion(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(4374), ExecutionStates.COMPLETED, 200);
                     // The second broadcast carries the post key and is skipped for keys that
                     // contain the given marker text.
-                    if (postId.IndexOf(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(4400), StringComparison.OrdinalIgnoreCase) == -1)
+                    if (string.IsNullOrEmpty(postId) || postId.IndexOf(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(4400), StringComparison.OrdinalIgnoreCase) == -1)
                     {
                         this.BroadcastCompletion(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(4406), ExecutionStates.COMPLETED, 200, postId);
                     }

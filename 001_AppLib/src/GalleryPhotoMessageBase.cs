@@ -161,8 +161,8 @@ namespace AppLib
                 if (requestCode != 1)
                     break;
                 
-                // grantResults[0] is read without checking the array length.
-                if (grantResults[0] != Permission.Granted)
+                // An interrupted request delivers empty results, which count as denied.
+                if (grantResults.Length == 0 || grantResults[0] != Permission.Granted)
                 {
                     Toast.MakeText(this.Application, ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(2650), ToastLength.Short).Show();
                     OnReadGalleryDataPermission(3);

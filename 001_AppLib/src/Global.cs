@@ -200,7 +200,7 @@ namespace AppLib
                             }
                         }
 
-                        scale = 1000f / (float)tempWidth;
+                        scale = Math.Min(1f, 1000f / (float)tempWidth);
                     }
                     else
                     {
@@ -218,7 +218,7 @@ namespace AppLib
                             }
                         }
 
-                        scale = 750f / (float)tempHeight;
+                        scale = Math.Min(1f, 750f / (float)tempHeight);
                     }
                 }
 

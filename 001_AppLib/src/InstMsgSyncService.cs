@@ -36,6 +36,7 @@ namespace AppLib
 
             if (mInstDal == null)
             {
+                mAppState.IsMsgSyncCallInProgress = false;
                 return;
             }
 

@@ -129,7 +129,7 @@ namespace ThemeWeb
 						break;
 					}
 			}
-			return new WebResourceResponse(mimeType, "UTF8", new MemoryStream(content));
+			return new WebResourceResponse(mimeType, "UTF8", new MemoryStream(content ?? new byte[0]));
 		}
 		public void LoadTheme()
 		{
