@@ -183,11 +183,12 @@ namespace Tests
 			Assert.False(File.Exists(temp));
 			Assert.Contains(reports, r => r.Item1 == "P1" && r.Item2 > 0 && r.Item2 <= 100 && r.Item3);
 			Assert.Equal((HttpStatusCode)409, InstMsgSyncService.DownloadFile(u + "short", target, "P1", null, null));
-			Assert.False(File.Exists(target));
+			Assert.False(File.Exists(temp));
 			Assert.Equal((HttpStatusCode)409, InstMsgSyncService.DownloadFile(u + "chunked", target, "P1", null, null));
 			Assert.Equal((HttpStatusCode)416, InstMsgSyncService.DownloadFile(u + "file", target, "P1", null, null, false, "not-the-sum"));
 			Assert.Equal((HttpStatusCode)404, InstMsgSyncService.DownloadFile(u + "404", target, "P1", null, null));
-			Assert.False(File.Exists(temp) || File.Exists(target));
+			Assert.False(File.Exists(temp));
+			Assert.Equal(bytes, File.ReadAllBytes(target));
 		}
 
 		// Job 16: the friend-keys command queues each key with its suffix, resolves it (an extras key is broadcast) and

@@ -276,7 +276,7 @@ namespace AppLib
                 byte[] eEncrypted = this.EncryptBytes(Encoding.UTF8.GetBytes(content), passwordBytes);
                 File.WriteAllBytes(localFilePath, eEncrypted);
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { cb?.Error(ex.Message); cb = null; }
 
             if (cb != null)
             {
@@ -308,7 +308,7 @@ namespace AppLib
                 localFilePath = System.IO.Path.Combine(localFilePath, dataName);
                 File.WriteAllText(localFilePath, content, Encoding.UTF8);
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { cb?.Error(ex.Message); cb = null; }
 
             if (cb != null)
             {
@@ -355,7 +355,7 @@ namespace AppLib
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { cb?.Error(ex.Message); cb = null; }
 
             if (cb != null)
             {
@@ -393,7 +393,7 @@ namespace AppLib
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { cb?.Error(ex.Message); cb = null; }
 
             if (cb != null)
             {

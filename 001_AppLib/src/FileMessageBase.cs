@@ -214,6 +214,7 @@ namespace AppLib
             catch (Exception ex)
             {
                 Toast.MakeText(this.Application, AppLib.Resource1.file_return_nullorfail, ToastLength.Short).Show();
+                this.Finish();
             }
 
         }
@@ -268,6 +269,8 @@ namespace AppLib
                 {
                     progressIndicator.Cancel();
                     Toast.MakeText(this, "Server error found: " + createMsgResource.ResultCode, ToastLength.Long).Show();
+                    File.Delete(filePath);
+                    this.Finish();
                     return;
                 }
 
@@ -349,6 +352,8 @@ namespace AppLib
                 {
                     progressIndicator.Cancel();
                     Toast.MakeText(this, "Server error found: " + initPublicMsg.ResultCode, ToastLength.Long).Show();
+                    File.Delete(filePath);
+                    this.Finish();
                 }
 
             }
@@ -356,6 +361,8 @@ namespace AppLib
             {
                 progressIndicator.Cancel();
                 Toast.MakeText(this, "Server error found: " + createMsgResource.ResultCode, ToastLength.Long).Show();
+                File.Delete(filePath);
+                this.Finish();
             }
         }
 

@@ -331,6 +331,14 @@ namespace AppLib
                                         // buttons then decide whether it finishes.
                                         IsFinishRequired = false;
                                     }
+                                    else
+                                    {
+                                        // The screen finishes without asking, so nothing is kept.
+                                        File.Delete(dstImgFilePath);
+                                        File.Delete(dstTnImgFilePath);
+                                        if (tnBmp != null)
+                                            tnBmp.Dispose();
+                                    }
                                 } while (false);
                             } while (false);
                         }

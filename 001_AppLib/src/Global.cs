@@ -268,7 +268,10 @@ namespace AppLib
 
                     if (compressImage || matrixCreated)
                     {
-                        srcBmp = Bitmap.CreateBitmap(srcBmp, 0, 0, srcBmp.Width, srcBmp.Height, matrix, true);
+                        Bitmap newBmp = Bitmap.CreateBitmap(srcBmp, 0, 0, srcBmp.Width, srcBmp.Height, matrix, true);
+                        if (newBmp != srcBmp)
+                            srcBmp.Dispose();
+                        srcBmp = newBmp;
                     }
                 }
                 catch (IOException) { }

@@ -958,8 +958,7 @@ namespace AppLib
 								}
 
 								// The checksum is checked only when one is supplied. The retry
-								// paths pass an empty string, so a retried download is not
-								// checked.
+								// paths pass it on, so a retried download is checked too.
 								if (!string.IsNullOrEmpty(fileChksm) && FileSyncService.GetFileChecksum(tempFilePath) != fileChksm)
 								{
 									File.Delete(tempFilePath);
@@ -981,7 +980,7 @@ namespace AppLib
 				}
 
 			} catch (System.Net.WebException ex) {
-				File.Delete(filePath);
+				File.Delete(tempFilePath);
                 if (ex.Response != null) {
 					System.Net.HttpWebResponse er = ex.Response as System.Net.HttpWebResponse;
 
@@ -998,8 +997,8 @@ namespace AppLib
 						}
 						catch (Exception)
 						{ }
-						// The single retry drops the checksum argument.
-						return DownloadFile(url, filePath, postId, progressHandler, cwr, false, "");
+						// The single retry keeps the checksum argument.
+						return DownloadFile(url, filePath, postId, progressHandler, cwr, false, fileChksm);
 					}
 
 					if ((int)er.StatusCode == (int)System.Net.HttpStatusCode.NotFound) {
@@ -1014,10 +1013,10 @@ namespace AppLib
 					}
 					catch (Exception)
 					{ }
-					return DownloadFile(url, filePath, postId, progressHandler, cwr, false, "");
+					return DownloadFile(url, filePath, postId, progressHandler, cwr, false, fileChksm);
 				}
 			} catch (Exception) {
-				File.Delete(filePath);
+				File.Delete(tempFilePath);
 			}
 
 			return rs;

@@ -1049,8 +1049,8 @@ namespace AppLib
             SpnWatermarkList.ItemSelected += SpnWatermarkList_ItemSelected;
 
             BtnLeftCustom = PromptView.FindViewById<ImageButton>(LeftBtnResId);
-            // Left alignment starts highlighted. TextAlign is not reset here, so it keeps the last
-            // choice.
+            // Left alignment starts highlighted, and TextAlign is reset to match it.
+            TextAlign = ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(8882);
             BtnLeftCustom.SetColorFilter(BtnColor);
             BtnLeftCustom.Click += BtnLeftCustom_Click;
 
@@ -1096,7 +1096,7 @@ namespace AppLib
             // A failed render closes the whole dialog rather than leaving an old preview.
             if (!await CreatePostImageAsync())
             {
-                MsgBox.Dismiss();
+                MsgBox?.Dismiss();
             }
         }
 
@@ -1106,7 +1106,7 @@ namespace AppLib
             Watermarkprogress = e.SeekBar.Progress;
             if (!await CreatePostImageAsync())
             {
-                MsgBox.Dismiss();
+                MsgBox?.Dismiss();
             }
         }
 
@@ -1125,7 +1125,7 @@ namespace AppLib
             StartIndex = e.Position;
             if (!await CreatePostImageAsync())
             {
-                MsgBox.Dismiss();
+                MsgBox?.Dismiss();
             }
         }
 
@@ -1140,7 +1140,7 @@ namespace AppLib
             BtnRightCustom.SetColorFilter((ColorFilter)null);
             if (!await CreatePostImageAsync())
             {
-                MsgBox.Dismiss();
+                MsgBox?.Dismiss();
             }
         }
 
@@ -1153,7 +1153,7 @@ namespace AppLib
             BtnRightCustom.SetColorFilter((ColorFilter)null);
             if (!await CreatePostImageAsync())
             {
-                MsgBox.Dismiss();
+                MsgBox?.Dismiss();
             }
         }
 
@@ -1166,7 +1166,7 @@ namespace AppLib
             BtnCenterCustom.SetColorFilter((ColorFilter)null);
             if (!await CreatePostImageAsync())
             {
-                MsgBox.Dismiss();
+                MsgBox?.Dismiss();
             }
         }
 

@@ -186,7 +186,7 @@ namespace ThemeWeb
 			{
 				File.WriteAllText(Path.Combine(PlatformUtils.GetAppDataDirectoryPath(), "theme", "theme.ver"), version.ToString());
 			}
-			catch (Exception) { }
+			catch (Exception) { throw; }
 		}
 		byte[] CreateSalt()
 		{
