@@ -84,7 +84,7 @@ namespace AppLib
             // anything is added, so the plugin added below joins those declared there.
             ConfigXmlParser configXmlParser = new ConfigXmlParser();
             configXmlParser.Parse(Android.App.Application.Context);
-            configXmlParser.Preferences.Set("AndroidInsecureFileModeEnabled", 60000);
+            configXmlParser.Preferences.Set("LoadUrlTimeoutValue", 60000);
 
             // The bridge plugin holds this fragment, so it can call back into it, for example to
             // open external links.
