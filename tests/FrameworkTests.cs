@@ -57,7 +57,7 @@ namespace Tests
 			Directory.Delete(dir, true);
 		}
 
-		// Job 7, up to the request: the input's properties become lower-cased JSON keys.
+		// Job 7, up to the request: the input's properties become lower-cased JSON keys; a failed download keeps the old file.
 		[Fact]
 		public void WebApiInputMapsToLowerCasedJsonKeys()
 		{
@@ -76,6 +76,14 @@ namespace Tests
 			Assert.True(body.Get("flag").AsBool());
 			Assert.Equal(1L << 40, body.Get("big").AsNumber());
 			Assert.Equal(0.5, body.Get("ratio").AsNumber());
+
+			// A download that fails keeps the file already at its path.
+			var dir = NewTempFolder();
+			var kept = Path.Combine(dir, "kept.txt");
+			File.WriteAllText(kept, "good");
+			api.DownloadFile("http://127.0.0.1:1/kept.txt", kept);
+			Assert.Equal("good", File.ReadAllText(kept));
+			Directory.Delete(dir, true);
 		}
 
 		// Job 8: the JSON helpers over parsed and built values.

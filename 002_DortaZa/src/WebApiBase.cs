@@ -310,13 +310,16 @@ namespace DortaZa
                     if (!Retried && httpResponse != null && (int)httpResponse.StatusCode == 401)
                     {
                         // The override gets a chance to refresh the session before the repeat; if
-                        // it returns false, ResultCode keeps whatever value it held before this
-                        // call.
+                        // it returns false, the call ends with the 401.
                         if (ShouldRetryOnAuthFailure())
                         {
                             Retried = true;
                             Execute(wr, resetConnectionOnError, reqTimeoutInSec);
                             Retried = false;
+                        }
+                        else
+                        {
+                            ResultCode = (int)httpResponse.StatusCode;
                         }
                     }
                     else
@@ -527,14 +530,14 @@ namespace DortaZa
             }
             catch (WebException webException)
             {
-                // Any failure deletes filePath; a partial temporary file is left behind.
-                File.Delete(filePath);
+                // Any failure deletes the partial temporary file; filePath is kept.
+                File.Delete(tempFilePath);
 
                 // The retry passes false for resetConnectionOnError, so each download is retried
-                // at most once; it is not given the original checksum.
+                // at most once; it keeps the original checksum.
                 if (webException.Response == null && resetConnectionOnError)
                 {
-                    return DownloadFile(url, filePath, transferId, progressHandler, wr, false);
+                    return DownloadFile(url, filePath, transferId, progressHandler, wr, false, fileChksm);
                 }
 
                 HttpWebResponse httpResponse = webException.Response as HttpWebResponse;
@@ -548,7 +551,7 @@ namespace DortaZa
                         (int)httpResponse.StatusCode != (int)HttpStatusCode.InternalServerError &&
                         (int)httpResponse.StatusCode != (int)HttpStatusCode.Forbidden)
                     {
-                        return DownloadFile(url, filePath, transferId, progressHandler, wr, false);
+                        return DownloadFile(url, filePath, transferId, progressHandler, wr, false, fileChksm);
                     }
                     else
                     {
@@ -557,12 +560,12 @@ namespace DortaZa
                 }
                 else if (resetConnectionOnError)
                 {
-                    return DownloadFile(url, filePath, transferId, progressHandler, wr, false);
+                    return DownloadFile(url, filePath, transferId, progressHandler, wr, false, fileChksm);
                 }
             }
             catch (Exception ex)
             {
-                File.Delete(filePath);
+                File.Delete(tempFilePath);
             }
             // Reached after an unexpected exception or a WebException with no HTTP response and
             // retries turned off.
