@@ -94,7 +94,7 @@ namespace Tests
 			Assert.Empty(Device.Crashes);
 		}
 
-		// Job 5: queued service tasks run, and each kind's partial wake lock is held until its last task completes.
+		// Job 5: queued service tasks run, and each kind's partial wake lock is held until its last task completes (or a refused start).
 		[Fact]
 		public void QueuedServiceTasksRunUnderOneWakeLockPerKind()
 		{
@@ -121,6 +121,11 @@ namespace Tests
 			Assert.Equal(1, QueuedWork.MaxSequentialRunning);
 			Assert.Equal(0, Device.HeldWakeLocks(WakeLockFlags.Partial));
 			Assert.Empty(Device.Services);
+
+			// A start the device refuses reaches the caller and holds no wake lock.
+			Device.RefusesBackgroundServiceStarts = true;
+			Assert.Throws<Java.Lang.IllegalStateException>(() => app.QueueServiceTask(new Intent(), typeof(SequentialWork)));
+			Assert.Equal(0, Device.HeldWakeLocks(WakeLockFlags.Partial));
 			Assert.Empty(Device.Crashes);
 		}
 

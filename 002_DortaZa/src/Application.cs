@@ -88,7 +88,12 @@ namespace DortaZa {
                         intent.SetClass(Android.App.Application.Context, classType);
                         Android.App.Application.Context.StartService(intent);
                     }
-                } catch (Exception) { }
+                } catch (Exception) {
+                    // A task that did not start gives its count (and a lock no other task holds) back, and the
+                    // caller learns why.
+                    ServiceTaskCompleted(classType.IsSubclassOf(typeof(SequencialService)) ? 1001 : 1002);
+                    throw;
+                }
             }
         }
 

@@ -242,6 +242,8 @@ namespace StandIn
 		public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
 		/// <summary>Permissions the user refuses when asked; any other is allowed.</summary>
 		public static HashSet<string> DeniedPermissions { get; } = new HashSet<string>();
+		/// <summary>When true (as from API 26), starting a service while none of the app's activities is started throws.</summary>
+		public static bool RefusesBackgroundServiceStarts { get; set; }
 		/// <summary>The permission requests the app made, in order.</summary>
 		public static List<string[]> PermissionRequests { get; } = new List<string[]>();
 
@@ -288,6 +290,7 @@ namespace StandIn
 				GrantedPermissions.Clear();
 				DeniedPermissions.Clear();
 				PermissionRequests.Clear();
+				RefusesBackgroundServiceStarts = false;
 				OtherAppHandles = _ => true;
 				SdkInt = 28;
 				network = Network.WiFi;
@@ -520,6 +523,9 @@ namespace StandIn
 		{
 			var type = ComponentType(intent) ?? throw new Java.Lang.IllegalArgumentException("Service Intent must be explicit: " + intent);
 			if (!typeof(Service).IsAssignableFrom(type) || type.IsAbstract) return null;
+			lock (state)
+				if (RefusesBackgroundServiceStarts && activities.All(a => a.LifeState == Activity.Life.Stopped))
+					throw new Java.Lang.IllegalStateException("Not allowed to start service " + intent + ": app is in background");
 			ServiceRecord record;
 			int startId;
 			lock (state)
