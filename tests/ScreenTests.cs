@@ -59,7 +59,11 @@ namespace Tests
 					InitializeNavigationDrawer(ScreenRes.Id.drawer, ScreenRes.Id.nav);
 			}
 		}
-		protected override void OnAlertButtonTapped(AlertButton btn, int actionId) => Events.Add(btn + " " + actionId);
+		protected override void OnAlertButtonTapped(AlertButton btn, int actionId)
+		{
+			Events.Add(btn + " " + actionId);
+			if (actionId == 7) ShowAlert("Then");
+		}
 		protected override void OnAlertDismissed(int actionId) => Events.Add("dismissed " + actionId);
 		protected override void OnProgressIndicatorCanceled(int actionId) => Events.Add("progress canceled " + actionId);
 	}
@@ -118,7 +122,7 @@ namespace Tests
 			return (RecordingScreen)Device.StartActivity(intent);
 		}
 
-		// Job 1: SessionState and a pending alert survive recreation; the alert shows again on resume.
+		// Job 1: SessionState and a pending alert survive recreation; the alert shows again on resume, once.
 		[Fact]
 		public void StateAndPendingAlertSurviveRecreation()
 		{
@@ -130,6 +134,10 @@ namespace Tests
 				s.Count = 7; s.Name = "seven"; s.Flag = true; s.Ratio = 1.5f; s.Amount = 2.25; s.Ticks = 1L << 40;
 				screen.ShowAlert("Keep going?", "Yes", actionId: 3, title: "Question", negativeBtnText: "No");
 			});
+			// A pause without a stop (the permission prompt) keeps the one alert.
+			Device.RunOnUi(() => screen.RequestPermissions(new[] { "android.permission.CAMERA" }, 1));
+			Device.WaitIdle();
+			Assert.Single(Screen.OpenDialogs);
 
 			var fresh = (RecordingScreen)Device.Recreate();
 			Assert.NotSame(screen, fresh);
@@ -141,8 +149,19 @@ namespace Tests
 
 			alert.Tap(DialogButton.Negative);
 			Assert.Equal(new[] { "Negative 3" }, fresh.Events);
-			Device.Recreate();
+			fresh = (RecordingScreen)Device.Recreate();
 			Assert.Empty(Screen.OpenDialogs);
+
+			// A cancelled alert stays gone; an alert shown from a button is the one that comes back.
+			Device.RunOnUi(() => fresh.ShowAlert("Cancel me", isCancelable: true));
+			Device.PressBack();
+			Device.WaitIdle();
+			fresh = (RecordingScreen)Device.Recreate();
+			Assert.Empty(Screen.OpenDialogs);
+			Device.RunOnUi(() => fresh.ShowAlert("First", actionId: 7));
+			Screen.TopDialog.Tap("Ok");
+			Device.Recreate();
+			Assert.Equal("Then", Assert.Single(Screen.OpenDialogs).Message);
 			Assert.Empty(Device.Crashes);
 		}
 

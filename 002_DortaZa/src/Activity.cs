@@ -142,9 +142,9 @@ namespace DortaZa
 				LocalBroadcastManager.GetInstance(this).RegisterReceiver(eventReceiver, filter);
 			}
 			// This fires both after recreation and on a normal resume after OnStop dismissed the
-			// dialog. Because showingAlert stays true until a button clears it, the dialog comes
-			// back.
-			if (alertParams != null && showingAlert)
+			// dialog. Because showingAlert stays true until a button or a cancel clears it, the
+			// dialog comes back; a dialog still shown (a pause without a stop) is kept.
+			if (alertParams != null && showingAlert && alert == null)
 			{
 				ShowAlert(alertParams.AlertMessage,
 						  alertParams.AlertPositiveBtnText,
@@ -234,13 +234,15 @@ namespace DortaZa
 			alert = AlertDialogThemeResourceId == 0 ?
 						new Alert(this, (actionid) =>
 						{
-							// On dismiss the orientation lock is released, because a custom view
-							// locks it below.
+							// On cancel the alert ends, so it is not shown again, and the orientation
+							// lock is released, because a custom view locks it below.
+							ClearAlertState(); alert = null;
 							OnAlertDismissed(actionid);
 							ReleaseScreenOrientationLock();
 						}, actionId) :
 						new Alert(this, AlertDialogThemeResourceId, (actionid) =>
 						{
+							ClearAlertState(); alert = null;
 							OnAlertDismissed(actionid);
 							ReleaseScreenOrientationLock();
 						}, actionId);
@@ -264,19 +266,19 @@ namespace DortaZa
 			{
 				alertParams.AlertPositiveBtnText = positiveBtnText;
 				alert.SetPositiveButton(positiveBtnText, (v, s) => 
-					{ var id = alertParams.AlertActionId; ClearAlertState(); OnAlertButtonTapped(AlertButton.Positive, id); alert = null; ReleaseScreenOrientationLock(); });
+					{ var id = alertParams.AlertActionId; ClearAlertState(); alert = null; OnAlertButtonTapped(AlertButton.Positive, id); ReleaseScreenOrientationLock(); });
 			}
 			if (!string.IsNullOrEmpty(negativeBtnText))
 			{
 				alertParams.AlertNegativeBtnText = negativeBtnText;
 				alert.SetNegativeButton(negativeBtnText, (v, s) =>
-					{ var id = alertParams.AlertActionId; ClearAlertState(); OnAlertButtonTapped(AlertButton.Negative, id); alert = null; ReleaseScreenOrientationLock(); });
+					{ var id = alertParams.AlertActionId; ClearAlertState(); alert = null; OnAlertButtonTapped(AlertButton.Negative, id); ReleaseScreenOrientationLock(); });
 			}
 			if (!string.IsNullOrEmpty(neutralBtnText))
 			{
 				alertParams.AlertNeutralBtnText = neutralBtnText;
 				alert.SetNeutralButton(neutralBtnText, (v, s) =>
-					{ var id = alertParams.AlertActionId; ClearAlertState(); OnAlertButtonTapped(AlertButton.Neutral, id); alert = null; ReleaseScreenOrientationLock(); });
+					{ var id = alertParams.AlertActionId; ClearAlertState(); alert = null; OnAlertButtonTapped(AlertButton.Neutral, id); ReleaseScreenOrientationLock(); });
 			}
 			if (msgView != null)
 			{
