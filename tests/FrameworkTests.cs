@@ -128,7 +128,7 @@ namespace Tests
 			Assert.Null(back[1].Get("big"));
 		}
 
-		// Job 9: files (GetAbsoluteFilePathFromUri needs the device and is left out here).
+		// Job 9: files (GetAbsoluteFilePathFromUri on the device).
 		[Fact]
 		public void FileUtilsCopyUniquePathChecksumAndExtension()
 		{
@@ -152,6 +152,12 @@ namespace Tests
 			Assert.Equal("JPEG", FileUtils.GetFileExtension("photo.jpeg"));
 			Assert.Equal("WEBM", FileUtils.GetFileExtension("x.webmx"));
 			Directory.Delete(dir, true);
+
+			// A media item no longer in the store, and a downloads document whose id is not a number, give no path.
+			StandIn.Device.Boot();
+			var screen = (RecordingScreen)StandIn.Device.Launch(typeof(RecordingScreen));
+			Assert.Equal(string.Empty, FileUtils.GetAbsoluteFilePathFromUri(Android.Net.Uri.Parse("content://media/external/images/media/99"), screen));
+			Assert.Equal(string.Empty, FileUtils.GetAbsoluteFilePathFromUri(Android.Net.Uri.Parse("content://com.android.providers.downloads.documents/document/msf:12"), screen));
 		}
 	}
 }

@@ -101,10 +101,12 @@ namespace DortaZa
                 {
                     var id = DocumentsContract.GetDocumentId(uri);
 
-                    // Here the document id must be numeric or long.Parse throws.
-                    var contentUri = ContentUris.WithAppendedId(Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                    // A document id that is not a number (as newer systems give) names no row here,
+                    // so the path stays empty.
+                    long downloadId;
+                    var contentUri = long.TryParse(id, out downloadId) ? ContentUris.WithAppendedId(Uri.Parse("content://downloads/public_downloads"), downloadId) : null;
 
-                    filePath = GetDataColumn(activity, contentUri, null, null);
+                    filePath = contentUri == null ? string.Empty : GetDataColumn(activity, contentUri, null, null);
                 }
                 else if (IsMediaDocument(uri))
                 {
@@ -153,7 +155,7 @@ namespace DortaZa
         }
 
         /// <summary>
-        /// Reads the "_data" column of the first row; returns empty when the cursor is null.
+        /// Reads the "_data" column of the first row; returns empty when the cursor is null or has no rows.
         /// </summary>
         public static string GetDataColumn(Activity activity, Uri uri, string selection, string[] selectionArgs)
         {
@@ -172,11 +174,9 @@ namespace DortaZa
                 {
                     var columnIndex = cursor.GetColumnIndexOrThrow("_data");
 
-                    // MoveToFirst's result is not checked, so an empty cursor makes GetString read
-                    // with no current row.
-                    cursor.MoveToFirst();
-
-                    result = cursor.GetString(columnIndex);
+                    // An empty cursor has no first row and leaves the result empty.
+                    if (cursor.MoveToFirst())
+                        result = cursor.GetString(columnIndex);
                 }
             }
             finally
