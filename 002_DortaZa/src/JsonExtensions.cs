@@ -42,8 +42,10 @@ namespace DortaZa
 			{
 				return null;
 			}
-			// The cast truncates toward zero, so 2.9 gives 2 and -2.9 gives -2.
-			return (int)value.GetNumber();
+			// The cast truncates toward zero, so 2.9 gives 2 and -2.9 gives -2; a number outside the
+			// int range gives null.
+			var number = Math.Truncate(value.GetNumber());
+			return number < int.MinValue || number > int.MaxValue ? (int?)null : (int)number;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

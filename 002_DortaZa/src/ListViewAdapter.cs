@@ -27,7 +27,7 @@ namespace DortaZa
 			get { return _data; }
 			set
 			{
-                if (_data != null)
+                if (_data != null && _data != value)
                     _data.Clear();
 
                 _data = value;
@@ -109,11 +109,12 @@ namespace DortaZa
 		public virtual void ReloadDataAndUpdate()
 		{
             var fireBird = (_data != null);
+            var newData = this.QueryAdapterData();
 
-            if (fireBird)
+            if (fireBird && _data != newData)
                 _data.Clear();
 
-            _data = this.QueryAdapterData();
+            _data = newData;
             Update();
 		}
 	}

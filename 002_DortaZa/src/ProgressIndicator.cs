@@ -51,6 +51,13 @@ namespace DortaZa
 
         public void Show(string message)
         {
+            // A second Show first closes the indicator it replaces, whose later events no longer reach this one.
+            if (_progressDialog != null)
+            {
+                _progressDialog.DismissEvent -= OnDialogDismissed;
+                _progressDialog.CancelEvent -= OnDialogCanceled;
+                Cancel();
+            }
             _activity.LockScreenOrientation();
 
             if (_holdWakeLock)
