@@ -46,7 +46,7 @@ namespace Tests
 			note.Text = "b";
 			Assert.Equal(id, dal.SaveItem(note));
 			Assert.Equal("b", dal.GetItem<FrameworkNote>(id).Text);
-			Assert.Equal(id, dal.GetItem<FrameworkNote>("FIRST").ID);
+			Assert.Equal(id, dal.GetItem<FrameworkNote>("first").ID);
 			Assert.Equal(0, dal.GetItem<FrameworkNote>("missing").ID);
 			dal.SaveItem(new FrameworkNote { Key = "second", Count = 5 });
 			Assert.Equal(2, dal.QueryRecords<FrameworkNote>("select * from FrameworkNote where Count > ?", 0).Count);

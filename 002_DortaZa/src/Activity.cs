@@ -44,6 +44,9 @@ namespace DortaZa
 					var props = SessionState.GetType().GetProperties();
 					foreach (var pi in props)
 					{
+						// A get-only property cannot be restored and is skipped.
+						if (!pi.CanWrite)
+							continue;
 						// Keys are property names, so two SessionState properties can never
 						// collide. Renaming a property drops its saved value on the next restore.
 						if (pi.PropertyType == typeof(int) ||
@@ -230,6 +233,9 @@ namespace DortaZa
 							  View msgView = null,
 							  int iconResourceId = -1)
 		{
+			// An alert still shown is closed first, so only the tracked one is on screen.
+			if (alert != null)
+				alert.Dismiss();
 			// A theme ID of 0 means the default dialog theme is used.
 			alert = AlertDialogThemeResourceId == 0 ?
 						new Alert(this, (actionid) =>
@@ -309,8 +315,9 @@ namespace DortaZa
 		}
 		public void ShowProgressIndicator(int actionId, string message, bool isCancelable = false, bool cancelOnTouchOutside = false, bool enableDimScreenWakeLock = false)
 		{
-				// This replaces any previous indicator without cancelling it. The callback clears
-				// the field only after the subclass has been notified.
+				// This cancels and replaces any previous indicator. The callback clears the field
+				// only after the subclass has been notified.
+				FinishProgressIndicator();
 				progressIndicator = new ProgressIndicator(this, actionId, isCancelable, cancelOnTouchOutside, enableDimScreenWakeLock, (id) => { OnProgressIndicatorCanceled(id); progressIndicator = null; });
 				progressIndicator.Show(message);
 		}

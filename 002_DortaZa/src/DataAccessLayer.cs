@@ -48,9 +48,8 @@ namespace DortaZa
         {
             lock (oContext)
             {
-                // Like matches case-insensitively for ASCII and treats % and _ in the key as
-                // wildcards; a null key is sent as an empty string.
-                string sQuery = "SELECT * FROM " + typeof(T).Name + " WHERE Key Like ? LIMIT 1";
+                // The key matches exactly; a null key is sent as an empty string.
+                string sQuery = "SELECT * FROM " + typeof(T).Name + " WHERE Key = ? LIMIT 1";
                 return QueryRecord<T>(sQuery, key ?? string.Empty);
             }
         }

@@ -72,8 +72,8 @@ namespace DortaZa
                 i += 1;
             }
 
-            // False when i reached 50; filePath then holds "_49", which may exist.
-            return i != 50;
+            // False when even "_49" exists.
+            return !File.Exists(filePath);
         }
 
         public static string GetAbsoluteFilePathFromUri(Uri uri, Activity activity)

@@ -53,7 +53,7 @@ namespace DortaZa
                         System.Threading.Tasks.Task.Run(act);
                     });
                 }
-                catch (Exception) { }
+                catch (Exception e) { Android.Util.Log.Warn(nameof(ListViewActivity), "List not refreshed: " + e); }
 
             });
 		}

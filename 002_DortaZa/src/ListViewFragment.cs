@@ -49,7 +49,7 @@ namespace DortaZa
                         System.Threading.Tasks.Task.Run(act);
                     });
                 }
-                catch (Exception) { }
+                catch (Exception e) { Android.Util.Log.Warn(nameof(ListViewFragment), "List not refreshed: " + e); }
 
             });
         }

@@ -29,10 +29,13 @@ namespace DortaZa
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Cancel()
         {
-            // Cancel must follow Show; progressDialog is null before it.
+            // Before Show, or after an earlier Cancel, there is no dialog and nothing to do.
+            if (progressDialog == null)
+                return;
             progressDialog.Cancel();
 
             progressDialog.Dispose();
+            progressDialog = null;
 
             // The orientation lock is released last, after the dialog has gone.
             PlatformUtils.ReleaseScreenOrientationLock(activity);

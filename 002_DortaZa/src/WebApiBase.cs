@@ -324,11 +324,11 @@ namespace DortaZa
                     }
                     else
                     {
-                        // Any other failure except 404, 403 and 401 closes the pooled connections
-                        // for this host and retries once with resetConnectionOnError off and a 15
-                        // second timeout, so a second failure reaches the status-code branch
+                        // Any other failure except 404, 403, 401 and a cancel closes the pooled
+                        // connections for this host and retries once with resetConnectionOnError off
+                        // and a 15 second timeout, so a second failure reaches the status-code branch
                         // below.
-                        if (resetConnectionOnError &&
+                        if (resetConnectionOnError && we.Status != WebExceptionStatus.RequestCanceled &&
                             (httpResponse == null ||
                             ((int)httpResponse.StatusCode != 404 &&
                             (int)httpResponse.StatusCode != 403 &&
@@ -349,9 +349,12 @@ namespace DortaZa
                             {
 
                             }
+                            // Retried goes back to what it was, so a retry nested in an auth retry
+                            // still leaves OnCallCompleted to the outermost call.
+                            bool wasRetried = Retried;
                             Retried = true;
                             Execute(wr, false, 15);
-                            Retried = false;
+                            Retried = wasRetried;
                         }
                         else
                         {
@@ -372,7 +375,7 @@ namespace DortaZa
                             }
                             else
                             {
-                                ResultCode = 10002;
+                                ResultCode = we.Status == WebExceptionStatus.RequestCanceled ? 10003 : 10002;
                             }
                         }
                     }
