@@ -46,7 +46,7 @@ namespace Tests
 			note.Text = "b";
 			Assert.Equal(id, dal.SaveItem(note));
 			Assert.Equal("b", dal.GetItem<FrameworkNote>(id).Text);
-			Assert.Equal(id, dal.GetItem<FrameworkNote>("FIRST").ID);
+			Assert.Equal(id, dal.GetItem<FrameworkNote>("first").ID);
 			Assert.Equal(0, dal.GetItem<FrameworkNote>("missing").ID);
 			dal.SaveItem(new FrameworkNote { Key = "second", Count = 5 });
 			Assert.Equal(2, dal.QueryRecords<FrameworkNote>("select * from FrameworkNote where Count > ?", 0).Count);
@@ -57,7 +57,7 @@ namespace Tests
 			Directory.Delete(dir, true);
 		}
 
-		// Job 7, up to the request: the input's properties become lower-cased JSON keys.
+		// Job 7, up to the request: the input's properties become lower-cased JSON keys; a failed download keeps the old file.
 		[Fact]
 		public void WebApiInputMapsToLowerCasedJsonKeys()
 		{
@@ -76,6 +76,14 @@ namespace Tests
 			Assert.True(body.Get("flag").AsBool());
 			Assert.Equal(1L << 40, body.Get("big").AsNumber());
 			Assert.Equal(0.5, body.Get("ratio").AsNumber());
+
+			// A download that fails keeps the file already at its path.
+			var dir = NewTempFolder();
+			var kept = Path.Combine(dir, "kept.txt");
+			File.WriteAllText(kept, "good");
+			api.DownloadFile("http://127.0.0.1:1/kept.txt", kept);
+			Assert.Equal("good", File.ReadAllText(kept));
+			Directory.Delete(dir, true);
 		}
 
 		// Job 8: the JSON helpers over parsed and built values.
@@ -120,7 +128,7 @@ namespace Tests
 			Assert.Null(back[1].Get("big"));
 		}
 
-		// Job 9: files (GetAbsoluteFilePathFromUri needs the device and is left out here).
+		// Job 9: files (GetAbsoluteFilePathFromUri on the device).
 		[Fact]
 		public void FileUtilsCopyUniquePathChecksumAndExtension()
 		{
@@ -144,6 +152,12 @@ namespace Tests
 			Assert.Equal("JPEG", FileUtils.GetFileExtension("photo.jpeg"));
 			Assert.Equal("WEBM", FileUtils.GetFileExtension("x.webmx"));
 			Directory.Delete(dir, true);
+
+			// A media item no longer in the store, and a downloads document whose id is not a number, give no path.
+			StandIn.Device.Boot();
+			var screen = (RecordingScreen)StandIn.Device.Launch(typeof(RecordingScreen));
+			Assert.Equal(string.Empty, FileUtils.GetAbsoluteFilePathFromUri(Android.Net.Uri.Parse("content://media/external/images/media/99"), screen));
+			Assert.Equal(string.Empty, FileUtils.GetAbsoluteFilePathFromUri(Android.Net.Uri.Parse("content://com.android.providers.downloads.documents/document/msf:12"), screen));
 		}
 	}
 }

@@ -44,6 +44,9 @@ namespace DortaZa
 					var props = SessionState.GetType().GetProperties();
 					foreach (var pi in props)
 					{
+						// A get-only property cannot be restored and is skipped.
+						if (!pi.CanWrite)
+							continue;
 						// Keys are property names, so two SessionState properties can never
 						// collide. Renaming a property drops its saved value on the next restore.
 						if (pi.PropertyType == typeof(int) ||
@@ -142,9 +145,9 @@ namespace DortaZa
 				LocalBroadcastManager.GetInstance(this).RegisterReceiver(eventReceiver, filter);
 			}
 			// This fires both after recreation and on a normal resume after OnStop dismissed the
-			// dialog. Because showingAlert stays true until a button clears it, the dialog comes
-			// back.
-			if (alertParams != null && showingAlert)
+			// dialog. Because showingAlert stays true until a button or a cancel clears it, the
+			// dialog comes back; a dialog still shown (a pause without a stop) is kept.
+			if (alertParams != null && showingAlert && alert == null)
 			{
 				ShowAlert(alertParams.AlertMessage,
 						  alertParams.AlertPositiveBtnText,
@@ -230,17 +233,22 @@ namespace DortaZa
 							  View msgView = null,
 							  int iconResourceId = -1)
 		{
+			// An alert still shown is closed first, so only the tracked one is on screen.
+			if (alert != null)
+				alert.Dismiss();
 			// A theme ID of 0 means the default dialog theme is used.
 			alert = AlertDialogThemeResourceId == 0 ?
 						new Alert(this, (actionid) =>
 						{
-							// On dismiss the orientation lock is released, because a custom view
-							// locks it below.
+							// On cancel the alert ends, so it is not shown again, and the orientation
+							// lock is released, because a custom view locks it below.
+							ClearAlertState(); alert = null;
 							OnAlertDismissed(actionid);
 							ReleaseScreenOrientationLock();
 						}, actionId) :
 						new Alert(this, AlertDialogThemeResourceId, (actionid) =>
 						{
+							ClearAlertState(); alert = null;
 							OnAlertDismissed(actionid);
 							ReleaseScreenOrientationLock();
 						}, actionId);
@@ -264,19 +272,19 @@ namespace DortaZa
 			{
 				alertParams.AlertPositiveBtnText = positiveBtnText;
 				alert.SetPositiveButton(positiveBtnText, (v, s) => 
-					{ var id = alertParams.AlertActionId; ClearAlertState(); OnAlertButtonTapped(AlertButton.Positive, id); alert = null; ReleaseScreenOrientationLock(); });
+					{ var id = alertParams.AlertActionId; ClearAlertState(); alert = null; OnAlertButtonTapped(AlertButton.Positive, id); ReleaseScreenOrientationLock(); });
 			}
 			if (!string.IsNullOrEmpty(negativeBtnText))
 			{
 				alertParams.AlertNegativeBtnText = negativeBtnText;
 				alert.SetNegativeButton(negativeBtnText, (v, s) =>
-					{ var id = alertParams.AlertActionId; ClearAlertState(); OnAlertButtonTapped(AlertButton.Negative, id); alert = null; ReleaseScreenOrientationLock(); });
+					{ var id = alertParams.AlertActionId; ClearAlertState(); alert = null; OnAlertButtonTapped(AlertButton.Negative, id); ReleaseScreenOrientationLock(); });
 			}
 			if (!string.IsNullOrEmpty(neutralBtnText))
 			{
 				alertParams.AlertNeutralBtnText = neutralBtnText;
 				alert.SetNeutralButton(neutralBtnText, (v, s) =>
-					{ var id = alertParams.AlertActionId; ClearAlertState(); OnAlertButtonTapped(AlertButton.Neutral, id); alert = null; ReleaseScreenOrientationLock(); });
+					{ var id = alertParams.AlertActionId; ClearAlertState(); alert = null; OnAlertButtonTapped(AlertButton.Neutral, id); ReleaseScreenOrientationLock(); });
 			}
 			if (msgView != null)
 			{
@@ -307,8 +315,9 @@ namespace DortaZa
 		}
 		public void ShowProgressIndicator(int actionId, string message, bool isCancelable = false, bool cancelOnTouchOutside = false, bool enableDimScreenWakeLock = false)
 		{
-				// This replaces any previous indicator without cancelling it. The callback clears
-				// the field only after the subclass has been notified.
+				// This cancels and replaces any previous indicator. The callback clears the field
+				// only after the subclass has been notified.
+				FinishProgressIndicator();
 				progressIndicator = new ProgressIndicator(this, actionId, isCancelable, cancelOnTouchOutside, enableDimScreenWakeLock, (id) => { OnProgressIndicatorCanceled(id); progressIndicator = null; });
 				progressIndicator.Show(message);
 		}
