@@ -523,13 +523,12 @@ namespace StandIn
 		{
 			var type = ComponentType(intent) ?? throw new Java.Lang.IllegalArgumentException("Service Intent must be explicit: " + intent);
 			if (!typeof(Service).IsAssignableFrom(type) || type.IsAbstract) return null;
-			lock (state)
-				if (RefusesBackgroundServiceStarts && activities.All(a => a.LifeState == Activity.Life.Stopped))
-					throw new Java.Lang.IllegalStateException("Not allowed to start service " + intent + ": app is in background");
 			ServiceRecord record;
 			int startId;
 			lock (state)
 			{
+				if (RefusesBackgroundServiceStarts && activities.All(a => a.LifeState == Activity.Life.Stopped))
+					throw new Java.Lang.IllegalStateException("Not allowed to start service " + intent + ": app is in background");
 				if (!services.TryGetValue(type, out record)) services[type] = record = new ServiceRecord { Type = type };
 				startId = ++record.LastStartId;
 			}
