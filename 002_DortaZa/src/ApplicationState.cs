@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace DortaZa
 {
@@ -11,92 +9,68 @@ namespace DortaZa
     /// </summary>
     public class ApplicationState
     {
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string packageName;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private int appInternalVersion;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string gcmId1;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string gcmId2;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string mainActivityName;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private int notificationIconResId;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string pnGeneral;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string pkGcmToken;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string pkInstallationId;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string instCode;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string cloudStorageBucket;
 
         /// <summary>
         /// Default API address. No setter exists, so ApiUrl always returns this value.
         /// </summary>
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string apiUrl = "http://www.notifyhub.example/prod_transact";
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string configuredAppUrl;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string storageId;
 
         /// <summary>
         /// Typed as object, so callers must cast it to use it.
         /// </summary>
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private object instDal;
 
         /// <summary>
         /// A plain field with no synchronisation, so this flag alone does not stop two sync calls
         /// from running at once.
         /// </summary>
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private bool isMsgSyncCallInProgress;
 
         protected ControlledWebRequest wrSyncService;
 
         protected ControlledWebRequest wrFileSync;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string beingDownloadedPostId;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private int beingDownloadedState;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private OnPostDownloadProgress onPostDownloadProgress;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string tempStoragePath;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string messageFilesPath;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string thumbnailImagesPath;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private int lastOpenedPostCount;
 
         public string PackageName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 packageName = value;
@@ -105,12 +79,10 @@ namespace DortaZa
 
         public int AppInternalVersion
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return appInternalVersion;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 appInternalVersion = value;
@@ -119,12 +91,10 @@ namespace DortaZa
 
         public string GcmId1
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return gcmId1;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 gcmId1 = value;
@@ -133,12 +103,10 @@ namespace DortaZa
 
         public string GcmId2
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return gcmId2;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 gcmId2 = value;
@@ -147,7 +115,6 @@ namespace DortaZa
 
         public string MainActivityName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 mainActivityName = value;
@@ -156,12 +123,10 @@ namespace DortaZa
 
         public int NotiticationIconResId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return notificationIconResId;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 notificationIconResId = value;
@@ -170,12 +135,10 @@ namespace DortaZa
 
         public string PNGeneral
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return pnGeneral;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 pnGeneral = value;
@@ -184,12 +147,10 @@ namespace DortaZa
 
         public string PKGcmToken
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return pkGcmToken;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 pkGcmToken = value;
@@ -198,7 +159,6 @@ namespace DortaZa
 
         public string PKInstallationId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 pkInstallationId = value;
@@ -208,26 +168,22 @@ namespace DortaZa
         /// <summary>
         /// Empty here, so calling this has no effect unless a subclass overrides it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void InitRegisterGcmTokenToServer()
         {
         }
         /// <summary>
         /// Empty here, so calling this has no effect unless a subclass overrides it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void CheckAndRegisterGcmTokenToServerIfRequired()
         {
         }
 
         public string InstCode
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return instCode;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 instCode = value;
@@ -236,7 +192,6 @@ namespace DortaZa
 
         public string ApiUrl
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return apiUrl;
@@ -248,7 +203,6 @@ namespace DortaZa
         /// </summary>
         private string CloudStorageBucket
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return cloudStorageBucket;
@@ -257,7 +211,6 @@ namespace DortaZa
 
         public string CloudStorageId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // When no bucket has been configured, the id falls back to a fixed name, so this
@@ -273,7 +226,6 @@ namespace DortaZa
 
         public string StorageUrl
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Built from CloudStorageId, so with no bucket configured it still yields a full
@@ -288,7 +240,6 @@ namespace DortaZa
         /// </summary>
         public string applicationUrl
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return configuredAppUrl;
@@ -297,7 +248,6 @@ namespace DortaZa
 
         public string AppUrl
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string result = applicationUrl;
@@ -313,12 +263,10 @@ namespace DortaZa
 
         public string StorageId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return storageId;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 storageId = value;
@@ -327,7 +275,6 @@ namespace DortaZa
 
         public string MessageStorageId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // An empty string, not null, is returned when StorageId is unset, so callers can
@@ -344,7 +291,6 @@ namespace DortaZa
 
         public string VolatileStorageId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // This yields exactly the same value as MessageStorageId for every StorageId,
@@ -360,12 +306,10 @@ namespace DortaZa
 
         public object InstDal
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return instDal;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 instDal = value;
@@ -374,12 +318,10 @@ namespace DortaZa
 
         public bool IsMsgSyncCallInProgress
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return isMsgSyncCallInProgress;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 isMsgSyncCallInProgress = value;
@@ -388,7 +330,6 @@ namespace DortaZa
 
         public ControlledWebRequest WebRequestSyncService
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Created on first access and then reused, so every caller shares one
@@ -405,7 +346,6 @@ namespace DortaZa
 
         public ControlledWebRequest WebRequestFileSync
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Lazily created like WebRequestSyncService but kept as a separate instance, so
@@ -421,12 +361,10 @@ namespace DortaZa
 
         public string BeingDownloadedPostId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return beingDownloadedPostId;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 beingDownloadedPostId = value;
@@ -435,12 +373,10 @@ namespace DortaZa
 
         public int BeingDownloadedState
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return beingDownloadedState;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 beingDownloadedState = value;
@@ -449,12 +385,10 @@ namespace DortaZa
 
         public OnPostDownloadProgress OnPostDownloadProgress
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return onPostDownloadProgress;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 onPostDownloadProgress = value;
@@ -466,7 +400,6 @@ namespace DortaZa
         /// Exceptions thrown by the handler are swallowed, so a failing listener never reaches the
         /// download code that reports progress.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdatePostProgress(string postId, int percentageCompleted)
         {
             try
@@ -491,12 +424,10 @@ namespace DortaZa
 
         public string TempStoragePath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return tempStoragePath;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 tempStoragePath = value;
@@ -505,12 +436,10 @@ namespace DortaZa
 
         public string MessageFilesPath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return messageFilesPath;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 messageFilesPath = value;
@@ -519,12 +448,10 @@ namespace DortaZa
 
         public string ThumbnailImagesPath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return thumbnailImagesPath;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 thumbnailImagesPath = value;
@@ -533,14 +460,12 @@ namespace DortaZa
 
         public int LastOpenedPostCount
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 lastOpenedPostCount = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public RegUserInfo GetRegisteredUserInfo()
         {
             // Each field falls back to an empty string when its preference is absent, so a user

@@ -12,20 +12,18 @@ namespace DortaZa
     /// </summary>
     public class ConcurrentServicesState
     {
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private int refCount;
 
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private PowerManager.WakeLock wakeLock;
 
         public int RefCount
         {
-            get { return refCount; } [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] set { refCount = value; }
+            get { return refCount; } set { refCount = value; }
         }
 
         public PowerManager.WakeLock WakeLock
         {
-            get { return wakeLock; } [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] set { wakeLock = value; }
+            get { return wakeLock; } set { wakeLock = value; }
         }
     }
 
@@ -43,7 +41,6 @@ namespace DortaZa
             return null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             // Only the latest start id is kept, so StopSelfResult with an older id is ignored
@@ -84,20 +81,18 @@ namespace DortaZa
     /// </summary>
     public class SequencialServicesState
     {
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private int refCount;
 
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private PowerManager.WakeLock wakeLock;
 
         public int RefCount
         {
-            get { return refCount; } [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] set { refCount = value; }
+            get { return refCount; } set { refCount = value; }
         }
 
         public PowerManager.WakeLock WakeLock
         {
-            get { return wakeLock; } [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] set { wakeLock = value; }
+            get { return wakeLock; } set { wakeLock = value; }
         }
     }
 
@@ -111,7 +106,6 @@ namespace DortaZa
         {
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnHandleIntent(Intent intent)
         {
             try

@@ -2,7 +2,6 @@ namespace DortaZa {
     using Android.Runtime;
     using System;
     using System.Globalization;
-    using System.Runtime.CompilerServices;
     using Android.Bluetooth;
     using Android.Content;
     using Android.OS;
@@ -11,14 +10,12 @@ namespace DortaZa {
 
     internal static class Extensions
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ToStringValue(Object v)
         {
             // A null argument throws NullReferenceException.
             return v.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ToIsoUtcString(this DateTime v)
         {
             // A value of unspecified kind is treated as local time and shifted; the invariant
@@ -26,12 +23,10 @@ namespace DortaZa {
             return v.ToUniversalTime().ToString(StringProtection.StringDecoder.Decode(2032), CultureInfo.InvariantCulture);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool AlwaysTrue()
         {
             return true;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool AlwaysFalse()
         {
             return false;

@@ -2,20 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Json;
-using System.Runtime.CompilerServices;
 using System.Xml;
 
 namespace DortaZa
 {
 	public static class JsonExtensions
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static JsonObject AsObject(this IJsonValue value)
 		{
 			return value is null || value.ValueType != JsonValueType.Object ? null : value.GetObject();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string AsString(this IJsonValue value)
 		{
 			if (value is null || value.ValueType != JsonValueType.String)
@@ -25,7 +22,6 @@ namespace DortaZa
 			return value.GetString();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double? AsNumber(this IJsonValue value)
 		{
             if (value is null || value.ValueType != JsonValueType.Number)
@@ -35,7 +31,6 @@ namespace DortaZa
 			return value.GetNumber();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static int? AsInteger(this IJsonValue value)
 		{
 			if (value is null || value.ValueType != JsonValueType.Number)
@@ -48,7 +43,6 @@ namespace DortaZa
 			return number < int.MinValue || number > int.MaxValue ? (int?)null : (int)number;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool? AsBool(this IJsonValue value)
 		{
 			if (value is null || value.ValueType != JsonValueType.Boolean)
@@ -58,13 +52,11 @@ namespace DortaZa
 			return value.GetBoolean();
 		}
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static JsonArray AsArray(this IJsonValue value)
         {
             return value is null || value.ValueType != JsonValueType.Array ? null : value.GetArray();
         }
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsNull(this IJsonValue value)
 		{
 			return value is null || value.ValueType == JsonValueType.Null;
@@ -73,7 +65,6 @@ namespace DortaZa
 		/// <summary>
 		/// Parses a new value on each call.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static IJsonValue Null()
 		{
 			return JsonValue.Parse("null");
@@ -82,7 +73,6 @@ namespace DortaZa
 		/// <summary>
 		/// Deferred: the object is read only while enumerating. Null yields an empty sequence.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static IEnumerable<KeyValuePair<string, JsonValue>> GetPropertyValues(this JsonObject value)
 		{
 			if (value != null)
@@ -98,7 +88,6 @@ namespace DortaZa
 		/// <summary>
 		/// Returns null when the value is not an object or the name is missing.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static IJsonValue Get(this IJsonValue value, string name)
 		{
 			while (true)
@@ -114,7 +103,6 @@ namespace DortaZa
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool TryConvert(this IJsonValue value, out object propertyValue)
 		{
 			while (true)
@@ -147,7 +135,6 @@ namespace DortaZa
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static JsonObject Set(this JsonObject obj, string name, IJsonValue value)
 		{
 			// Returns the object for chaining. A null object is left as is and null is returned.
@@ -159,32 +146,27 @@ namespace DortaZa
 			return obj;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
         public static JsonObject Set(this JsonObject obj, string name, string value)
         {
             // A null string passes a null value through, not a parsed JSON null.
             return Set(obj, name, value == null ? (IJsonValue)null : JsonValue.CreateStringValue(value));
         }
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static JsonObject Set(this JsonObject obj, string name, double value)
 		{
 			return Set(obj, name, JsonValue.CreateNumberValue(value));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static JsonObject Set(this JsonObject obj, string name, int value)
 		{
 			return Set(obj, name, JsonValue.CreateNumberValue(value));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static JsonObject Set(this JsonObject obj, string name, bool value)
 		{
 			return Set(obj, name, JsonValue.CreateBooleanValue(value));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool TrySet(this JsonObject obj, string name, object value)
 		{
 			var isNull = obj == null;
@@ -268,7 +250,6 @@ namespace DortaZa
 		/// 9007199254740993 (2^53 + 1) becomes 9007199254740992 as a double, so the trip back
 		/// differs and the result is false.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static bool TryConvertIEEE754(object v, Type type)
 		{
 			bool result = false;
@@ -295,7 +276,6 @@ namespace DortaZa
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static JsonArray Append(this JsonArray array, IJsonValue value)
 		{
 			while (array != null)

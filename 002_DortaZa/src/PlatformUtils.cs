@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Android;
 using Android.App;
 using Android.Content;
@@ -17,7 +16,6 @@ namespace DortaZa
 {
     public static class PlatformUtils
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetStringPreference(string prefName, string prefKey, string defValue)
         {
             // The file is opened in private mode, so only this app can read it. A missing key
@@ -28,7 +26,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool SetStringPreference(string prefName, string prefKey, string value)
         {
             try
@@ -50,7 +47,6 @@ namespace DortaZa
                 return false;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetBoolPreference(string prefName, string prefKey, bool defValue)
         {
             using (var pref = Application.Context.GetSharedPreferences(prefName, FileCreationMode.Private))
@@ -61,7 +57,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool SetBoolPreference(string prefName, string prefKey, bool value)
         {
             try
@@ -82,7 +77,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetIntPreference(string prefName, string prefKey, int defValue)
         {
             using (var pref = Application.Context.GetSharedPreferences(prefName, FileCreationMode.Private))
@@ -91,7 +85,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool SetIntPreference(string prefName, string prefKey, int value)
         {
             try
@@ -112,7 +105,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void OpenAppInPlayStore(Activity ctx)
         {
             try
@@ -129,14 +121,12 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetAppDataDirectoryPath()
         {
             // On Android, Personal resolves to the app's private files directory.
             return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LockScreenOrientation(Activity act)
         {
             // Undefined orientation values match no case and leave RequestedOrientation unchanged,
@@ -198,7 +188,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ReleaseScreenOrientationLock(Activity act)
         {
             // Unspecified hands rotation back to the system, which undoes any
@@ -206,7 +195,6 @@ namespace DortaZa
             act.RequestedOrientation = ScreenOrientation.Unspecified;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void OpenFileInOtherApp(Activity act, string filePath, string tempFilePath, string extension)
         {
             // The loop body runs at most once: it either fills extension from the path or returns.
@@ -245,7 +233,6 @@ namespace DortaZa
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void OpenFileInOtherApp(Activity act, string filePath)
         {
             try

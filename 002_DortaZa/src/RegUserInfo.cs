@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
-
 namespace DortaZa
 {
     /// <summary>
@@ -8,13 +5,10 @@ namespace DortaZa
     /// </summary>
     public class RegUserInfo
     {
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string mobileNo;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string key;
 
-        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         private string token;
 
         /// <summary>
@@ -22,12 +16,10 @@ namespace DortaZa
         /// </summary>
         public string MobileNo
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return mobileNo;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 mobileNo = value;
@@ -40,12 +32,10 @@ namespace DortaZa
         /// </summary>
         public string Key
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return key;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 key = value;
@@ -58,12 +48,10 @@ namespace DortaZa
         /// </summary>
         public string Token
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return token;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 token = value;

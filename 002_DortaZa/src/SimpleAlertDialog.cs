@@ -12,7 +12,6 @@ namespace DortaZa
     {
         AlertDialog dialog;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void SetPromptIcon(int resId)
         {
             SetIcon(resId);

@@ -11,13 +11,11 @@ namespace DortaZa
         private readonly Activity activity;
         private ProgressDialog progressDialog;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public StrictProgressIndicator(Activity activity)
         {
             this.activity = activity;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Show(string message)
         {
             PlatformUtils.LockScreenOrientation(activity);
@@ -26,7 +24,6 @@ namespace DortaZa
             progressDialog = ProgressDialog.Show(activity, string.Empty, message, true, false);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Cancel()
         {
             // Before Show, or after an earlier Cancel, there is no dialog and nothing to do.
