@@ -49,13 +49,11 @@ namespace DortaZa
 							continue;
 						// Keys are property names, so two SessionState properties can never
 						// collide. Renaming a property drops its saved value on the next restore.
-						if (pi.PropertyType == typeof(int) ||
-							pi.PropertyType == typeof(int))
+						if (pi.PropertyType == typeof(int))
 							pi.SetValue(SessionState, savedInstanceState.GetInt(pi.Name));
 						else if (pi.PropertyType == typeof(string))
 							pi.SetValue(SessionState, savedInstanceState.GetString(pi.Name));
-						else if (pi.PropertyType == typeof(bool) ||
-							pi.PropertyType == typeof(bool))
+						else if (pi.PropertyType == typeof(bool))
 							pi.SetValue(SessionState, savedInstanceState.GetBoolean(pi.Name));
 						else if (pi.PropertyType == typeof(float))
 							pi.SetValue(SessionState, savedInstanceState.GetFloat(pi.Name));
@@ -63,7 +61,6 @@ namespace DortaZa
 							pi.SetValue(SessionState, savedInstanceState.GetDouble(pi.Name));
 						else if (pi.PropertyType == typeof(long))
 							pi.SetValue(SessionState, savedInstanceState.GetLong(pi.Name));
-						continue;
 					}
 				}
 				// The assignment is intended: showingAlert takes the saved flag. The flag is
@@ -102,8 +99,7 @@ namespace DortaZa
 						outState.PutInt(pi.Name, (int)pi.GetValue(SessionState));
 					else if (pi.PropertyType == typeof(string))
 						outState.PutString(pi.Name, (string)pi.GetValue(SessionState));
-					else if (pi.PropertyType == typeof(bool) ||
-						pi.PropertyType == typeof(bool))
+					else if (pi.PropertyType == typeof(bool))
 						outState.PutBoolean(pi.Name, (bool)pi.GetValue(SessionState));
 					else if (pi.PropertyType == typeof(float))
 						outState.PutFloat(pi.Name, (float)pi.GetValue(SessionState));
@@ -111,7 +107,6 @@ namespace DortaZa
 						outState.PutDouble(pi.Name, (double)pi.GetValue(SessionState));
 					else if (pi.PropertyType == typeof(long))
 						outState.PutLong(pi.Name, (long)pi.GetValue(SessionState));
-					continue;
 				}
 			}
 			// A pending alert is saved only when resume is enabled. Without this, a recreated

@@ -28,28 +28,22 @@ namespace DortaZa
                 InstanceID instanceID = InstanceID.GetInstance(Android.App.Application.Context);
                 string token = instanceID.GetToken(senderId, GoogleCloudMessaging.InstanceIdScope);
 
-                // Both branches break, so this loop always runs exactly once.
-                while (true)
+                // The empty default means a first run always counts as a changed token.
+                var current = PlatformUtils.GetStringPreference(appState.PNGeneral, appState.PKGcmToken, "");
+                if (current != token)
                 {
-                    // The empty default means a first run always counts as a changed token.
-                    var current = PlatformUtils.GetStringPreference(appState.PNGeneral, appState.PKGcmToken, "");
-                    if (current != token)
-                    {
-                        GcmPubSub pubSub = GcmPubSub.GetInstance(this);
-                        pubSub.Subscribe(token, "/topics/" + appId, null);
+                    GcmPubSub pubSub = GcmPubSub.GetInstance(this);
+                    pubSub.Subscribe(token, "/topics/" + appId, null);
 
-                        // Stored only after a successful subscribe, so a failed subscribe retries
-                        // on the next run.
-                        PlatformUtils.SetStringPreference(appState.PNGeneral, appState.PKGcmToken, token);
+                    // Stored only after a successful subscribe, so a failed subscribe retries
+                    // on the next run.
+                    PlatformUtils.SetStringPreference(appState.PNGeneral, appState.PKGcmToken, token);
 
-                        appState.InitRegisterGcmTokenToServer();
-                        break;
-                    }
-                    else
-                    {
-                        appState.CheckAndRegisterGcmTokenToServerIfRequired();
-                        break;
-                    }
+                    appState.InitRegisterGcmTokenToServer();
+                }
+                else
+                {
+                    appState.CheckAndRegisterGcmTokenToServerIfRequired();
                 }
             }
             catch (Exception)

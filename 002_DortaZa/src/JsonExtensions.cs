@@ -90,59 +90,50 @@ namespace DortaZa
 		/// </summary>
 		public static IJsonValue Get(this IJsonValue value, string name)
 		{
-			while (true)
+			var obj = AsObject(value);
+			if (obj == null)
 			{
-				var obj = AsObject(value);
-				if (obj == null)
-				{
-					return null;
-				}
-				IJsonValue jsonValue;
-				obj.TryGetValue(name, out jsonValue);
-				return jsonValue;
+				return null;
 			}
+			IJsonValue jsonValue;
+			obj.TryGetValue(name, out jsonValue);
+			return jsonValue;
 		}
 
 		public static bool TryConvert(this IJsonValue value, out object propertyValue)
 		{
-			while (true)
+			if (IsNull(value))
 			{
-				if (IsNull(value))
-				{
-					propertyValue = null;
-					return true;
-				}
+				propertyValue = null;
+				return true;
+			}
 
-				// Numbers always come back boxed as double, whatever type was stored. Objects and
-				// arrays yield null and false.
-				switch (value.ValueType)
-				{
-					case JsonValueType.String:
-						propertyValue = AsString(value);
-						return true;
-					case JsonValueType.Number:
-						var number = AsNumber(value);
-						propertyValue = number.Value;
-						return true;
-					case JsonValueType.Boolean:
-						var b = AsBool(value);
-						propertyValue = b.Value;
-						return true;
-					default:
-						propertyValue = null;
-						return false;
-				}
+			// Numbers always come back boxed as double, whatever type was stored. Objects and
+			// arrays yield null and false.
+			switch (value.ValueType)
+			{
+				case JsonValueType.String:
+					propertyValue = AsString(value);
+					return true;
+				case JsonValueType.Number:
+					propertyValue = AsNumber(value).Value;
+					return true;
+				case JsonValueType.Boolean:
+					propertyValue = AsBool(value).Value;
+					return true;
+				default:
+					propertyValue = null;
+					return false;
 			}
 		}
 
 		public static JsonObject Set(this JsonObject obj, string name, IJsonValue value)
 		{
 			// Returns the object for chaining. A null object is left as is and null is returned.
-			while (obj != null)
+			if (obj != null)
 			{
 				obj.SetNamedValue(name, value);
-                return obj;
-            }
+			}
 			return obj;
 		}
 
@@ -169,8 +160,7 @@ namespace DortaZa
 
 		public static bool TrySet(this JsonObject obj, string name, object value)
 		{
-			var isNull = obj == null;
-			if (isNull)
+			if (obj == null)
 			{
 				return false;
 			}
@@ -278,10 +268,9 @@ namespace DortaZa
 
 		public static JsonArray Append(this JsonArray array, IJsonValue value)
 		{
-			while (array != null)
+			if (array != null)
 			{
 				array.Add(value);
-				return array;
 			}
 			return array;
 		}

@@ -197,9 +197,9 @@ namespace DortaZa
 
         public static void OpenFileInOtherApp(Activity act, string filePath, string tempFilePath, string extension)
         {
-            // The loop body runs at most once: it either fills extension from the path or returns.
-            // An empty extension with a path that has none ends quietly, with no message.
-            while (string.IsNullOrEmpty(extension))
+            // An empty extension is taken from the path; a path that has none ends quietly, with
+            // no message.
+            if (string.IsNullOrEmpty(extension))
             {
                 extension = Path.GetExtension(filePath);
                 // Path.GetExtension includes the leading dot, for example "report.PDF" gives
