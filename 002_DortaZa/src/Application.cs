@@ -6,8 +6,8 @@ using Android.Support.V4.Content;
 
 namespace DortaZa {
     public class Application : Android.App.Application {
-        private object sequencialServicesState;
-        private object concurrentServicesState;
+        private SequencialServicesState sequencialServicesState;
+        private ConcurrentServicesState concurrentServicesState;
 
         public object GlobalEventReceiver { get; set; }
         public object GcmHandler { get; set; }
@@ -63,7 +63,7 @@ namespace DortaZa {
                         if (sequencialServicesState == null) {
                             sequencialServicesState = new SequencialServicesState();
                         }
-                        var wks = (sequencialServicesState as SequencialServicesState);
+                        var wks = sequencialServicesState;
                         // The lock is created and acquired only for the first task; later tasks
                         // just raise the count, e.g. three queued tasks give a count of 3.
                         if (wks.WakeLock == null) {
@@ -78,7 +78,7 @@ namespace DortaZa {
                         if (concurrentServicesState == null) {
                             concurrentServicesState = new ConcurrentServicesState();
                         }
-                        var cwks = (concurrentServicesState as ConcurrentServicesState);
+                        var cwks = concurrentServicesState;
                         if (cwks.WakeLock == null) {
                             var pwrMgr = Android.OS.PowerManager.FromContext(Android.App.Application.Context);
                             cwks.WakeLock = pwrMgr.NewWakeLock(Android.OS.WakeLockFlags.Partial, StringResources.LogTagWakeLockConcurrent);
@@ -109,7 +109,7 @@ namespace DortaZa {
             lock (context) {
                 try {
                     if (identifier == 1001) {
-                        var wks = (sequencialServicesState as SequencialServicesState);
+                        var wks = sequencialServicesState;
                         if (wks != null) {
                             wks.RefCount--;
                             // When the last task finishes the lock is released and the state
@@ -121,7 +121,7 @@ namespace DortaZa {
                             }
                         }
                     } else if (concurrentServicesState != null) {
-                        var cwks = (concurrentServicesState as ConcurrentServicesState);
+                        var cwks = concurrentServicesState;
                         cwks.RefCount--;
                         if (cwks.RefCount <= 0) {
                             cwks.WakeLock.Release();

@@ -121,7 +121,7 @@ namespace DortaZa
             }
         }
 
-        public int NotiticationIconResId
+        public int NotificationIconResId
         {
             get
             {
@@ -219,8 +219,7 @@ namespace DortaZa
                 {
                     return "evtavik-test";
                 }
-                string result = CloudStorageBucket;
-                return result;
+                return CloudStorageBucket;
             }
         }
 
@@ -230,7 +229,7 @@ namespace DortaZa
             {
                 // Built from CloudStorageId, so with no bucket configured it still yields a full
                 // address based on the fallback id.
-                return string.Format("https://storage.googleapis.com/{0}", (object)CloudStorageId);
+                return string.Format("https://storage.googleapis.com/{0}", CloudStorageId);
             }
         }
 
@@ -238,7 +237,7 @@ namespace DortaZa
         /// Returns the field with no fallback. Use AppUrl to get the derived address when this is
         /// unset.
         /// </summary>
-        public string applicationUrl
+        public string ApplicationUrl
         {
             get
             {
@@ -250,12 +249,12 @@ namespace DortaZa
         {
             get
             {
-                string result = applicationUrl;
-                if (string.IsNullOrEmpty(applicationUrl))
+                string result = ApplicationUrl;
+                if (string.IsNullOrEmpty(ApplicationUrl))
                 {
                     // If InstCode is also null or empty, string.Format inserts nothing and the
                     // host becomes just ".cloudapp.net".
-                    result = string.Format("http://{0}.cloudapp.net", (object)InstCode);
+                    result = string.Format("http://{0}.cloudapp.net", InstCode);
                 }
                 return result;
             }
@@ -281,8 +280,7 @@ namespace DortaZa
                 // concatenate the result without a null check.
                 if (string.IsNullOrEmpty(StorageId))
                 {
-                    string result = "";
-                    return result;
+                    return "";
                 }
                 // For example, a StorageId of "s1" gives "s1-msgb".
                 return StorageId + "-msgb";
@@ -299,8 +297,7 @@ namespace DortaZa
                 {
                     return StorageId + "-msgb";
                 }
-                string result = "";
-                return result;
+                return "";
             }
         }
 
@@ -339,8 +336,7 @@ namespace DortaZa
                 {
                     wrSyncService = new ControlledWebRequest();
                 }
-                ControlledWebRequest result = wrSyncService;
-                return result;
+                return wrSyncService;
             }
         }
 
@@ -354,8 +350,7 @@ namespace DortaZa
                 {
                     wrFileSync = new ControlledWebRequest();
                 }
-                ControlledWebRequest result = wrFileSync;
-                return result;
+                return wrFileSync;
             }
         }
 

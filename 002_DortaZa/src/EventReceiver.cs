@@ -18,17 +18,15 @@ namespace DortaZa
         public override void OnReceive(Context context, Intent intent)
         {
 
-            Intent nIntent = intent;
-
             // The extra is written into the received intent itself, so the callback sees the
             // receiver's name under "formName".
-            nIntent.PutExtra("formName", this.ToString());
+            intent.PutExtra("formName", this.ToString());
             try
             {
                 // Without an activity and a callback the broadcast is dropped; the callback runs
                 // later on the UI thread, not inside this call.
                 if (_CurrentActivity != null && OnReceiveNotification != null)
-                    _CurrentActivity.RunOnUiThread(() => OnReceiveNotification?.Invoke(nIntent));
+                    _CurrentActivity.RunOnUiThread(() => OnReceiveNotification?.Invoke(intent));
             }
             catch (Exception)
             {

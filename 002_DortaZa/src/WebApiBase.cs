@@ -69,11 +69,11 @@ namespace DortaZa
                             // make Add throw.
                             jo.Add(pi.Name.ToLower(), JsonValue.CreateStringValue((string)pi.GetValue(Input)));
                         }
-                        else if (pi.PropertyType == typeof(bool) || pi.PropertyType == typeof(Boolean))
+                        else if (pi.PropertyType == typeof(bool))
                         {
                             jo.Add(pi.Name.ToLower(), JsonValue.CreateBooleanValue((bool)pi.GetValue(Input)));
                         }
-                        else if (pi.PropertyType == typeof(int) || pi.PropertyType == typeof(Int32))
+                        else if (pi.PropertyType == typeof(int))
                         {
                             // Properties of any other type, including nullable ones, are left out
                             // of the body.
@@ -288,7 +288,7 @@ namespace DortaZa
                     {
                         PopulateResult();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         ResultCode = 10004;
                     }
@@ -296,7 +296,7 @@ namespace DortaZa
             }
             catch (WebException we)
             {
-                HttpWebResponse httpResponse = we.Response == null ? null : we.Response as HttpWebResponse;
+                HttpWebResponse httpResponse = we.Response as HttpWebResponse;
                 // A refused connection (socket error 10061) is reported as ResultCode 10061 with
                 // no retry.
                 if (we.InnerException != null && we.InnerException as SocketException != null && ((SocketException)we.InnerException).ErrorCode == 10061)
@@ -345,7 +345,7 @@ namespace DortaZa
                                     sp.CloseConnectionGroup(sConnectionGroupName);
                                 }
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
 
                             }
@@ -381,7 +381,7 @@ namespace DortaZa
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 ResultCode = 10001;
             }
@@ -426,8 +426,7 @@ namespace DortaZa
 
             try
             {
-                Uri oUri = null;
-                oUri = new Uri(url);
+                Uri oUri = new Uri(url);
                 string sConnectionGroupName = oUri.Host;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 if (wr != null)
@@ -504,8 +503,8 @@ namespace DortaZa
                                 // deletes the temporary file and returns 10005.
                                 if (!string.IsNullOrEmpty(fileChksm))
                                 {
-                                    string md5Chksm = FileUtils.GetFileChecksum(tempFilePath);
-                                    if (md5Chksm != fileChksm)
+                                    string downloadedChksm = FileUtils.GetFileChecksum(tempFilePath);
+                                    if (downloadedChksm != fileChksm)
                                     {
                                         File.Delete(tempFilePath);
                                         return 10005;
@@ -549,10 +548,10 @@ namespace DortaZa
                     // 404, 401, 500 and 403 are returned as they are; other HTTP errors get one
                     // retry when resetting is enabled.
                     if (resetConnectionOnError &&
-                        (int)httpResponse.StatusCode != (int)HttpStatusCode.NotFound &&
-                        (int)httpResponse.StatusCode != (int)HttpStatusCode.Unauthorized &&
-                        (int)httpResponse.StatusCode != (int)HttpStatusCode.InternalServerError &&
-                        (int)httpResponse.StatusCode != (int)HttpStatusCode.Forbidden)
+                        httpResponse.StatusCode != HttpStatusCode.NotFound &&
+                        httpResponse.StatusCode != HttpStatusCode.Unauthorized &&
+                        httpResponse.StatusCode != HttpStatusCode.InternalServerError &&
+                        httpResponse.StatusCode != HttpStatusCode.Forbidden)
                     {
                         return DownloadFile(url, filePath, transferId, progressHandler, wr, false, fileChksm);
                     }
@@ -566,7 +565,7 @@ namespace DortaZa
                     return DownloadFile(url, filePath, transferId, progressHandler, wr, false, fileChksm);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 File.Delete(tempFilePath);
             }
