@@ -8,21 +8,21 @@ namespace DortaZa
     public class DataAccessLayer
     {
         /// <summary>
-        /// SQLiteConnection obj for postion
+        /// SQLiteConnection obj for the database file
         /// </summary>
-        private readonly SQLiteConnection oPosDB;
+        private readonly SQLiteConnection oDatabase;
 
         /// <summary>
         /// Context obj used as lock
         /// </summary>
         private readonly Context oContext;
         //https://github.com/praeclarum/sqlite-net
-        public SQLiteConnection Database { get => oPosDB; }
+        public SQLiteConnection Database { get => oDatabase; }
 
         public DataAccessLayer(string dbFilePath, bool storeDateTimeAsTicks)
         {
             oContext = Android.App.Application.Context;
-            oPosDB = new SQLiteConnection(dbFilePath, storeDateTimeAsTicks);
+            oDatabase = new SQLiteConnection(dbFilePath, storeDateTimeAsTicks);
         }
 
         /// <summary>
@@ -68,11 +68,11 @@ namespace DortaZa
                     // updated rather than inserted.
                     if (item.ID != 0)
                     {
-                        _ = oPosDB.Update(item);
+                        oDatabase.Update(item);
                         return item.ID;
                     }
                     
-                    _ = oPosDB.Insert(item);
+                    oDatabase.Insert(item);
                     // The returned ID is the one the insert set on the item when the table
                     // auto-increments.
                     return item.ID;
@@ -92,7 +92,7 @@ namespace DortaZa
         public List<T> QueryRecords<T>(string sQuery, params object[] args)
      where T : SQLiteTableBase, new()
         {
-            lock (oContext) return oPosDB.Query<T>(sQuery, args);
+            lock (oContext) return oDatabase.Query<T>(sQuery, args);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace DortaZa
         {
             lock (oContext)
             {
-                List<T> nRec = oPosDB.Query<T>(sQuery, args);
+                List<T> nRec = oDatabase.Query<T>(sQuery, args);
                 // Callers never get null here: when no row matches they get a new T whose ID is 0,
                 // so check ID rather than null.
                 return nRec.Count > 0 ? nRec[0] : new T();
@@ -118,7 +118,7 @@ namespace DortaZa
         {
             lock (oContext)
             {
-                return oPosDB.Execute(sQuery, args);
+                return oDatabase.Execute(sQuery, args);
             }
         }
 
@@ -127,7 +127,7 @@ namespace DortaZa
         /// </summary>
         public T ExecuteScalerValue<T>(string sQuery, params object[] args)
         {
-            lock (oContext) return oPosDB.ExecuteScalar<T>(sQuery, args);
+            lock (oContext) return oDatabase.ExecuteScalar<T>(sQuery, args);
         }
     }
 

@@ -22,14 +22,5 @@ namespace DortaZa {
             // culture keeps the text the same whatever the device locale.
             return v.ToUniversalTime().ToString(StringProtection.StringDecoder.Decode(2032), CultureInfo.InvariantCulture);
         }
-
-        internal static bool AlwaysTrue()
-        {
-            return true;
-        }
-        internal static bool AlwaysFalse()
-        {
-            return false;
-        }
     }
 }

@@ -108,10 +108,10 @@ namespace DortaZa
         /// </summary>
 		public virtual void ReloadDataAndUpdate()
 		{
-            var fireBird = (_data != null);
+            var hadData = (_data != null);
             var newData = this.QueryAdapterData();
 
-            if (fireBird && _data != newData)
+            if (hadData && _data != newData)
                 _data.Clear();
 
             _data = newData;

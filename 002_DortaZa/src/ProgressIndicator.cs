@@ -34,17 +34,17 @@ namespace DortaZa
 		PowerManager.WakeLock _wakeLock;
 
 		bool _showAsCancelable;
-		bool _showOutsideTap;
+		bool _cancelOnTouchOutside;
 		bool _holdWakeLock;
 		bool _needsInvoke;
-		int _mdef;
+		int _actionId;
 
 		public ProgressIndicator(Activity activity, int actionId, bool cancelable, bool cancelOnTouchOutside, bool holdWakeLock, OnProgressIndicatorCanceled handler)
 		{
 			_activity = activity;
-			_mdef = actionId;
+			_actionId = actionId;
 			_showAsCancelable = cancelable;
-			_showOutsideTap = cancelOnTouchOutside;
+			_cancelOnTouchOutside = cancelOnTouchOutside;
 			_holdWakeLock = holdWakeLock;
 			_handler = handler;
 		}
@@ -82,7 +82,7 @@ namespace DortaZa
 
             _progressDialog.DismissEvent += OnDialogDismissed;
         	_progressDialog.CancelEvent += OnDialogCanceled;
-            _progressDialog.SetCanceledOnTouchOutside(_showOutsideTap);
+            _progressDialog.SetCanceledOnTouchOutside(_cancelOnTouchOutside);
         }
 
 		public void ResetMessage(string message)
@@ -129,7 +129,7 @@ namespace DortaZa
 
             if (_needsInvoke && _handler != null)
             {
-                _handler(_mdef);
+                _handler(_actionId);
             }
 
             _needsInvoke = false;
@@ -141,7 +141,7 @@ namespace DortaZa
 
 			if (_needsInvoke && _handler != null)
 			{
-				_handler(_mdef);
+				_handler(_actionId);
 			}
 
 			_needsInvoke = false;
