@@ -38,7 +38,6 @@ namespace AppLib
         /// </summary>
         public bool IsCurrentPostInterrupted;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void ExitService()
         {
             base.ExitService();
@@ -50,7 +49,6 @@ namespace AppLib
         /// Queues a post once. A duplicate key only updates LatestStartId. The post is marked -5
         /// (queued) in the database and in the UI, and a DownloadQueue row is saved for it.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void AddTask(string postId, int startId)
         {
             object locker = Locker;
@@ -107,7 +105,6 @@ namespace AppLib
         /// moves on to the next key. Returning false ends the worker loop, and the service exits
         /// when the queue is empty.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool RemoveTask()
         {
             bool result = true;
@@ -153,7 +150,6 @@ namespace AppLib
         /// worker's head-of-list rule intact. Posts still waiting are removed at once, marked -1,
         /// and their queue row is deleted.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void CancelTask(string postId, int startId)
         {
             object locker = Locker;
@@ -220,7 +216,6 @@ namespace AppLib
         /// The do/while processes the current head before RemoveTask advances the queue. Only posts
         /// with a nonzero ID and Direction 1 are downloaded. Others are skipped but still removed.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ThreadFunction()
         {
             do
@@ -236,7 +231,6 @@ namespace AppLib
             } while (RemoveTask());
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void OnCreate()
         {
             base.OnCreate();
@@ -248,7 +242,6 @@ namespace AppLib
         /// NotSticky means Android does not restart the service after it is killed. The in-memory
         /// queue is then lost, while the DownloadQueue rows stay in the database.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override Android.App.StartCommandResult OnStartCommand(Android.Content.Intent intent, Android.App.StartCommandFlags flags, int startId)
         {
             DortaZa.Application app = (DortaZa.Application)base.Application;
@@ -272,7 +265,6 @@ namespace AppLib
         /// the negative state -2 instead. Negative states (-5 queued, -4 started, -2 done, -1
         /// failed) pass through unchanged. The loop body always runs exactly once.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void DownloadProgressMessageHandler(string postId, int percentageCompleted)
         {
             while (true)
@@ -292,7 +284,6 @@ namespace AppLib
         /// State flow: -4 while downloading, then -2 on success or -1 on failure. Always returns
         /// true.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool DownloadPost(Post post)
         {
             System.Net.HttpStatusCode statusCode;
@@ -384,7 +375,6 @@ namespace AppLib
         /// any error, such as a missing file, it returns an empty string, or whatever had been
         /// built before the failure.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string GetFileChecksum(string filePath)
         {
             string checksum = string.Empty;
@@ -418,7 +408,6 @@ namespace AppLib
         /// Exceptions from Abort are swallowed because the request may be completing or disposed at
         /// the same moment.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void AbortCurrentRequest()
         {
             try
@@ -441,12 +430,10 @@ namespace AppLib
     {
         DortaZa.ApplicationState AppState;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public InstAppMsgService() : base(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(3944))
         {
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnHandleIntent(Intent intent)
         {
             base.OnHandleIntent(intent);

@@ -28,7 +28,6 @@ using Stream = System.IO.Stream;
 using Environment = Android.OS.Environment;
 using File = Java.IO.File;
 using Exception = System.Exception;
-using System.Runtime.CompilerServices;
 using Console = System.Console;
 using Activity = Android.App.Activity;
 
@@ -50,19 +49,16 @@ namespace AppLib
             SetFragment(fragment);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ErpAppWebFragment GetFragment()
         {
             return fragment;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetFragment(ErpAppWebFragment value)
         {
             fragment = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool HasPermission(string p0)
         {
             // True for any name passed, including null, so a caller checking here never learns a
@@ -70,36 +66,30 @@ namespace AppLib
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Java.Lang.Object OnMessage(string p0, Java.Lang.Object p1)
         {
             // Null for every message id and payload.
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RequestPermission(CordovaPlugin p0, int p1, string p2)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RequestPermissions(CordovaPlugin p0, int p1, string[] p2)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetActivityResultCallback(CordovaPlugin p0)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartActivityForResult(CordovaPlugin p0, Intent p1, int p2)
         {
         }
 
         public IExecutorService ThreadPool
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return threadPool;
@@ -108,24 +98,11 @@ namespace AppLib
 
         public Activity Activity
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Read on every access rather than cached.
                 return GetFragment().RootActivity;
             }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool AlwaysTrue()
-        {
-            return true;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool AlwaysFalse()
-        {
-            return false;
         }
     }
 }

@@ -2,7 +2,6 @@ using Android.Graphics;
 using Android.OS;
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -13,31 +12,24 @@ namespace AppLib
 		private static readonly string sessionPassphrase = AppLibConsts.S(3254);
 		private static readonly byte[] sessionSalt = Encoding.UTF8.GetBytes("REPLACE_WITH_SESSION_SALT");
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string GetFileSizeInWord(long fileSizeInBytes)
 		{
 			string result = "";
-			switch (fileSizeInBytes < 1024)
+			if (fileSizeInBytes < 1024)
 			{
-				case true:
-					result = fileSizeInBytes + AppLibConsts.S(2854);
-					break;
-				default:
-					switch (fileSizeInBytes >= 1048576)
-					{
-						case false:
-							result = fileSizeInBytes / 1024 + AppLibConsts.S(2870);
-							break;
-						case true:
-							result = ((double)fileSizeInBytes / 1048576.0).ToString(AppLibConsts.S(2880)) + AppLibConsts.S(2892);
-							break;
-					}
-					break;
+				result = fileSizeInBytes + AppLibConsts.S(2854);
+			}
+			else if (fileSizeInBytes < 1048576)
+			{
+				result = fileSizeInBytes / 1024 + AppLibConsts.S(2870);
+			}
+			else
+			{
+				result = ((double)fileSizeInBytes / 1048576.0).ToString(AppLibConsts.S(2880)) + AppLibConsts.S(2892);
 			}
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string EncryptSessionString(string content)
 		{
 			if (string.IsNullOrEmpty(content))
@@ -47,13 +39,10 @@ namespace AppLib
 			string result = "";
 			try
 			{
-				byte[] bytes = Encoding.UTF8.GetBytes(content);
-				byte[] bytes2 = Encoding.UTF8.GetBytes(sessionPassphrase);
-				bytes2 = SHA256.Create().ComputeHash(bytes2);
-				byte[] bytesToBeEncrypted = bytes;
-				byte[] passwordBytes = bytes2;
-				byte[] saltBytes = sessionSalt;
-				result = Convert.ToBase64String(AES_Encrypt(bytesToBeEncrypted, passwordBytes, saltBytes));
+				byte[] bytesToBeEncrypted = Encoding.UTF8.GetBytes(content);
+				byte[] passwordBytes = Encoding.UTF8.GetBytes(sessionPassphrase);
+				passwordBytes = SHA256.Create().ComputeHash(passwordBytes);
+				result = Convert.ToBase64String(AES_Encrypt(bytesToBeEncrypted, passwordBytes, sessionSalt));
 			}
 			catch (Exception)
 			{
@@ -61,7 +50,6 @@ namespace AppLib
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string DecryptSessionString(string content)
 		{
 			if (string.IsNullOrEmpty(content))
@@ -71,13 +59,10 @@ namespace AppLib
 			string result = "";
 			try
 			{
-				byte[] y = Convert.FromBase64String(content);
-				byte[] bytes = Encoding.UTF8.GetBytes(sessionPassphrase);
-				bytes = SHA256.Create().ComputeHash(bytes);
-				byte[] passwordBytes = bytes;
-				byte[] bytesToBeDecrypted = y;
-				bytes = AES_Decrypt(bytesToBeDecrypted, passwordBytes, sessionSalt);
-				result = Encoding.UTF8.GetString(bytes);
+				byte[] bytesToBeDecrypted = Convert.FromBase64String(content);
+				byte[] passwordBytes = Encoding.UTF8.GetBytes(sessionPassphrase);
+				passwordBytes = SHA256.Create().ComputeHash(passwordBytes);
+				result = Encoding.UTF8.GetString(AES_Decrypt(bytesToBeDecrypted, passwordBytes, sessionSalt));
 			}
 			catch (Exception)
 			{
@@ -85,7 +70,6 @@ namespace AppLib
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] AES_Encrypt(byte[] bytesToBeEncrypted, byte[] passwordBytes, byte[] saltBytes)
 		{
 			byte[] result = null;
@@ -110,7 +94,6 @@ namespace AppLib
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] AES_Decrypt(byte[] bytesToBeDecrypted, byte[] passwordBytes, byte[] saltBytes)
 		{
 			byte[] result = null;
