@@ -51,11 +51,8 @@ namespace AppLib
         /// </summary>
         public void AddTask(string postId, int startId)
         {
-            object locker = Locker;
-            bool lockTaken = false;
-            try
+            lock (Locker)
             {
-                System.Threading.Monitor.Enter(locker, ref lockTaken);
                 int index = -1;
                 for (int i = 0; i < BgroundFileSyncList.Count; i++)
                 {
@@ -91,13 +88,6 @@ namespace AppLib
                 }
                 LatestStartId = startId;
             }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(locker);
-                }
-            }
         }
 
         /// <summary>
@@ -108,18 +98,15 @@ namespace AppLib
         public bool RemoveTask()
         {
             bool result = true;
-            object locker = Locker;
-            bool lockTaken = false;
-            try
+            lock (Locker)
             {
-                System.Threading.Monitor.Enter(locker, ref lockTaken);
                 // The guard keeps an empty list from throwing when the head post was already
                 // removed elsewhere.
                 if (BgroundFileSyncList.Count > 0)
                 {
                     string finishedPostId = BgroundFileSyncList[0];
                     BgroundFileSyncList.RemoveAt(0);
-                    MyDB.ExecuteScalerValue<int>(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(3786), (object)finishedPostId);
+                    MyDB.ExecuteScalerValue<int>(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(3786), finishedPostId);
                 }
                 if (BgroundFileSyncList.Count != 0)
                 {
@@ -134,13 +121,6 @@ namespace AppLib
                     ExitService();
                 }
             }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(locker);
-                }
-            }
             return result;
         }
 
@@ -152,11 +132,8 @@ namespace AppLib
         /// </summary>
         public void CancelTask(string postId, int startId)
         {
-            object locker = Locker;
-            bool lockTaken = false;
-            try
+            lock (Locker)
             {
-                System.Threading.Monitor.Enter(locker, ref lockTaken);
                 int index = -1;
                 for (int i = 0; i < BgroundFileSyncList.Count; i++)
                 {
@@ -187,7 +164,7 @@ namespace AppLib
                         post.State = -1;
                         MyDB.SaveItem<Post>(post);
                         DownloadProgressMessageHandler(post.Key, -1);
-                        MyDB.ExecuteScalerValue<int>(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(3786), (object)postId);
+                        MyDB.ExecuteScalerValue<int>(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(3786), postId);
                     }
                 }
                 else
@@ -202,13 +179,6 @@ namespace AppLib
                     ExitService();
                 }
                 LatestStartId = startId;
-            }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(locker);
-                }
             }
         }
 
@@ -263,21 +233,17 @@ namespace AppLib
         /// <summary>
         /// Progress is capped at 99, so 100 is never reported from here. Completion is signalled by
         /// the negative state -2 instead. Negative states (-5 queued, -4 started, -2 done, -1
-        /// failed) pass through unchanged. The loop body always runs exactly once.
+        /// failed) pass through unchanged.
         /// </summary>
         public void DownloadProgressMessageHandler(string postId, int percentageCompleted)
         {
-            while (true)
+            if (percentageCompleted > 99)
+                percentageCompleted = 99;
+            if (AppState.BeingDownloadedPostId == postId)
             {
-                if (percentageCompleted > 99)
-                    percentageCompleted = 99;
-                if (AppState.BeingDownloadedPostId == postId)
-                {
-                    AppState.BeingDownloadedState = percentageCompleted;
-                }
-                AppState.UpdatePostProgress(postId, percentageCompleted);
-                break;
+                AppState.BeingDownloadedState = percentageCompleted;
             }
+            AppState.UpdatePostProgress(postId, percentageCompleted);
         }
 
         /// <summary>
@@ -384,12 +350,9 @@ namespace AppLib
                 stream = new FileStream(filePath, FileMode.Open);
                 stream.Position = 0;
                 byte[] bytes = SHA256.Create().ComputeHash(stream);
-                int index = 0;
-                while (index < bytes.Length)
+                foreach (byte value in bytes)
                 {
-                    byte value = bytes[index];
                     checksum += string.Format(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(3928), value);
-                    index++;
                 }
             }
             catch (Exception)
