@@ -65,7 +65,7 @@ namespace DortaZaApp
 			Erp.PrepareResources();
 			if (!Erp.ResourcePrepared)
 			{
-				var error = await Erp.DAEUP(state.AppUrl + "/app/theme.zip", state.AppUrl + "/app/cordova.js", null);
+				var error = await Erp.DownloadAndExtractUpdatePackage(state.AppUrl + "/app/theme.zip", state.AppUrl + "/app/cordova.js", null);
 				if (!string.IsNullOrEmpty(error))
 				{
 					ShowAlert(error);

@@ -121,16 +121,16 @@ namespace Tests
 			{
 				var tile = tiles.GetValue(i);
 				var e = expected[i];
-				Assert.Equal(e.Kind, Get(tile, "GetCornerRadius"));
-				Assert.Equal(e.Text, Get(tile, "GetBorderColor"));
-				Assert.NotEqual(0, ((Color)Get(tile, "GetBorderColor")).A);
+				Assert.Equal(e.Kind, Get(tile, "GetTileKind"));
+				Assert.Equal(e.Text, Get(tile, "GetTextColor"));
+				Assert.NotEqual(0, ((Color)Get(tile, "GetTextColor")).A);
 				Assert.Equal(new object[] { e.Pad, e.Pad, 2 * e.Pad, 2 * e.Pad },
 					new[] { "GetPaddingLeft", "GetPaddingTop", "GetHorizontalPadding", "GetVerticalPadding" }.Select(g => Get(tile, g)).ToArray());
 				if (e.Kind == 2)
 					Assert.Equal(Color.White, Get(tile, "GetBackgroundColor"));
 				else
 				{
-					Assert.Equal(e.Drawable, Get(tile, "GetBorderWidth"));
+					Assert.Equal(e.Drawable, Get(tile, "GetBackgroundResId"));
 					var drawable = res.GetDrawable(e.Drawable);
 					Assert.IsType(e.Kind == 1 ? typeof(NinePatchDrawable) : typeof(BitmapDrawable), drawable);
 				}

@@ -105,10 +105,10 @@ namespace AppLib
             // The client is given its addresses and handlers before SetWebViewClient, so the first
             // page load already sees them.
             webViewClient = new AppWebViewClient(systemWebViewEngine, this);
-            webViewClient.Value1 = AppUrl;
-            webViewClient.Value2 = AppSecUrl;
-            webViewClient.Value3 = AppDefDownloadFileName;
-            webViewClient.Value4 = AppFileDownloadTitle;
+            webViewClient.AppUrl = AppUrl;
+            webViewClient.SecUrl = AppSecUrl;
+            webViewClient.DefDownloadFileName = AppDefDownloadFileName;
+            webViewClient.FileDownloadTitle = AppFileDownloadTitle;
             webViewClient.AllowedUrlPrefixes = WhiteListedUrls;
 
             if (delIntError != null)

@@ -124,7 +124,7 @@ namespace AppLib
             }
         }
 
-        public async Task<string> DAEUP(string serverEndPoint, string themeCssEndPoint, FileTransferProgressIndicator progressHandler)
+        public async Task<string> DownloadAndExtractUpdatePackage(string serverEndPoint, string themeCssEndPoint, FileTransferProgressIndicator progressHandler)
         {
             return await this.mWebViewClientEx.DownloadThemeAsync(serverEndPoint, themeCssEndPoint, progressHandler);
         }

@@ -25,14 +25,14 @@ namespace AppLib
     public class FileMessageBase : Activity
     {
         private SimpleAlertDialog _dialog;
-        private string @_tempStoragePath;
+        private string _tempStoragePath;
         public string TempStoragePath
         {
-            get { return @_tempStoragePath; }
-            set { @_tempStoragePath = value; }
+            get { return _tempStoragePath; }
+            set { _tempStoragePath = value; }
         }
 
-        private ServerMsgToken @postdata;
+        private ServerMsgToken postdata;
 
 
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
@@ -54,7 +54,7 @@ namespace AppLib
 
                     if (!string.IsNullOrEmpty(postdatax.InstKey) && !string.IsNullOrEmpty(postdatax.InstCode))
                     {
-                        @postdata = postdatax;
+                        postdata = postdatax;
                     }
 
                 }
@@ -84,9 +84,9 @@ namespace AppLib
 
         public void Init()
         {
-                Application x = (Application)this.Application;
+                Application app = (Application)this.Application;
 
-                @_tempStoragePath = x.MainAppState.TempStoragePath;
+                _tempStoragePath = app.MainAppState.TempStoragePath;
 
                 CheckReadExternalDataPermission();
         }
@@ -175,7 +175,7 @@ namespace AppLib
                     string fileName = Path.GetFileName(file.FileName);
                     // The picked file is copied into temp storage under its own name, so a second
                     // pick with the same name overwrites the earlier copy.
-                    string dstFilePath = Path.Combine(@_tempStoragePath, fileName);
+                    string dstFilePath = Path.Combine(_tempStoragePath, fileName);
 
                     File.WriteAllBytes(dstFilePath, file.DataArray);
 
@@ -183,25 +183,25 @@ namespace AppLib
                     FileMessageBase ThisActivity = this;
                     string msgText = "";
 
-                    if (@postdata != null)
+                    if (postdata != null)
                     {
-                        if (!string.IsNullOrEmpty(@postdata.MsgPrefix))
+                        if (!string.IsNullOrEmpty(postdata.MsgPrefix))
                         {
-                            msgText += @postdata.MsgPrefix;
+                            msgText += postdata.MsgPrefix;
                         }
                     }
 
                     // The confirmation text is the optional prefix followed by a line naming the
                     // file.
                     _dialog = new SimpleAlertDialog(this, -1, msgText + "\nSend file: " + fileName + " ?");
-                    ((Android.Support.V7.App.AlertDialog.Builder)_dialog).SetPositiveButton("Send", (sender, args) =>
+                    _dialog.SetPositiveButton("Send", (sender, args) =>
                     {
                         MessageAttachFileAsync(ThisActivity, fileName, dstFilePath);
                         // Clearing the field keeps OnDestroy from dismissing a dialog that has
                         // already closed.
                         _dialog = null;
                     });
-                    ((Android.Support.V7.App.AlertDialog.Builder)_dialog).SetNegativeButton("Cancel", OnDialogCancelClick);
+                    _dialog.SetNegativeButton("Cancel", OnDialogCancelClick);
                     _dialog.Display(true, null);
                 }
                 else
@@ -235,9 +235,9 @@ namespace AppLib
 
             // 10485760 bytes is 10 × 1024 × 1024, or 10 MB. A file of exactly that size is still
             // accepted.
-            int chunk_size = 10485760;
+            int maxFileSize = 10485760;
 
-            if (fileInfo.Length > chunk_size)
+            if (fileInfo.Length > maxFileSize)
             {
                 Toast.MakeText(this.Application, AppLib.Resource1.file_size_exceed_country_limit, ToastLength.Long).Show();
                 // The temp copy of a refused file is removed before returning.
@@ -245,8 +245,8 @@ namespace AppLib
                 return;
             }
 
-            Application x = (Application)this.Application;
-            ApplicationState appState = x.MainAppState;
+            Application app = (Application)this.Application;
+            ApplicationState appState = app.MainAppState;
 
 
             ProgressIndicator progressIndicator = new ProgressIndicator(this, 1, false, false, true, null);
@@ -288,35 +288,35 @@ namespace AppLib
                     // non-zero group.
                     MessageSession msgData = new MessageSession() { AppPlatform = 1, SessionKey = initPublicMsg.Out.sessionkey, MsgGrpId = 0, InstKey = "", InstCode = "" };
 
-                    if (@postdata != null)
+                    if (postdata != null)
                     {
-                        if (!string.IsNullOrEmpty(@postdata.InstKey))
+                        if (!string.IsNullOrEmpty(postdata.InstKey))
                         {
-                            msgData.InstKey = @postdata.InstKey;
+                            msgData.InstKey = postdata.InstKey;
                         }
                     }
-                    if (@postdata != null)
+                    if (postdata != null)
                     {
-                        if (!string.IsNullOrEmpty(@postdata.InstCode))
+                        if (!string.IsNullOrEmpty(postdata.InstCode))
                         {
-                            msgData.InstCode = @postdata.InstCode;
-                        }
-                    }
-
-                    if (@postdata != null)
-                    {
-                        if (@postdata.MsgGrpId != 0)
-                        {
-                            msgData.MsgGrpId = @postdata.MsgGrpId;
+                            msgData.InstCode = postdata.InstCode;
                         }
                     }
 
+                    if (postdata != null)
+                    {
+                        if (postdata.MsgGrpId != 0)
+                        {
+                            msgData.MsgGrpId = postdata.MsgGrpId;
+                        }
+                    }
 
-                    string @s = Newtonsoft.Json.JsonConvert.SerializeObject(msgData);
+
+                    string s = Newtonsoft.Json.JsonConvert.SerializeObject(msgData);
                     SendPublicMsg sendPublicMsg = new SendPublicMsg(appState.ApiUrl, appState.AppInternalVersion, appState.InstCode);
                     // The header is serialized to JSON and then encrypted, the reverse of how the
                     // incoming extra is read.
-                    sendPublicMsg.In.msgHeader = Utils.EncryptSessionString(@s);
+                    sendPublicMsg.In.msgHeader = Utils.EncryptSessionString(s);
                     sendPublicMsg.In.msgType = Globals.MSG_TYPE_INFO_CHAT;
                     // The server-side resource name ties the message to the file uploaded above,
                     // while msgResName carries the user-visible file name.
@@ -325,7 +325,7 @@ namespace AppLib
                     sendPublicMsg.In.msgResSize = Utils.GetFileSizeInWord(fileInfo.Length);
                     // The prefix is sent as Base64 of its UTF-8 bytes, or as an empty string when
                     // there is none.
-                    sendPublicMsg.In.msgTextB64 = (@postdata != null && !string.IsNullOrEmpty(@postdata.MsgPrefix)) ? Convert.ToBase64String(Encoding.UTF8.GetBytes(@postdata.MsgPrefix)) : "";
+                    sendPublicMsg.In.msgTextB64 = (postdata != null && !string.IsNullOrEmpty(postdata.MsgPrefix)) ? Convert.ToBase64String(Encoding.UTF8.GetBytes(postdata.MsgPrefix)) : "";
 
                     await sendPublicMsg.ExecuteAsync(appState.WebRequestSyncService.WebReq, true, 45);
                     progressIndicator.Cancel();

@@ -63,24 +63,24 @@ namespace AppLib
         protected override void OnCreate(Bundle savedInstanceState)
         {
             bool IsOK;
-            string About;
-            ServerMsgToken g;
+            string token;
+            ServerMsgToken msgToken;
             do
             {
                 base.OnCreate(savedInstanceState);
-                About = this.Intent.GetStringExtra("token");
+                token = this.Intent.GetStringExtra("token");
             } while (false);
             do
             {
-                if (String.IsNullOrEmpty(About))
+                if (String.IsNullOrEmpty(token))
                     break;
                 
                 IsOK = true;
                 try
                 {
-                    g = JsonConvert.DeserializeObject<ServerMsgToken>(Utils.DecryptSessionString(About));
-                    if (!String.IsNullOrEmpty(g.InstCode) && !String.IsNullOrEmpty(g.InstKey))
-                        this._MsgToken = g;
+                    msgToken = JsonConvert.DeserializeObject<ServerMsgToken>(Utils.DecryptSessionString(token));
+                    if (!String.IsNullOrEmpty(msgToken.InstCode) && !String.IsNullOrEmpty(msgToken.InstKey))
+                        this._MsgToken = msgToken;
                 }
                 catch (Exception) { IsOK = false; }
 
@@ -280,7 +280,7 @@ namespace AppLib
 
                                     Android.Graphics.Bitmap tnBmp = await Imaging.DecodeBitmapAsync(dstImgFilePath);
                                     if (tnBmp != null)
-                                        Imaging.CompressBitmapToFileEx(tnBmp, dstTnImgFilePath, Android.Graphics.Bitmap.CompressFormat.Jpeg, 0x050);
+                                        Imaging.CompressBitmapToFileEx(tnBmp, dstTnImgFilePath, Android.Graphics.Bitmap.CompressFormat.Jpeg, 80);
                                     pi.Cancel();
 
                                     // The compression above is awaited, so the activity may have

@@ -323,9 +323,9 @@ namespace AppLib
             // Only tile 0 is given type 2 and an explicit background colour. Tiles 7, 15 and 16
             // are given type 3, and the rest get no type call.
             MsgTiles[0] = new App.Styling.CardStyle();
-            MsgTiles[0].SetCornerRadius(2);
+            MsgTiles[0].SetTileKind(2);
             MsgTiles[0].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6560));
-            MsgTiles[0].SetBorderColor(Android.Graphics.Color.Gray);
+            MsgTiles[0].SetTextColor(Android.Graphics.Color.Gray);
             MsgTiles[0].SetBackgroundColor(Android.Graphics.Color.White);
             MsgTiles[0].SetPaddingLeft(15);
             MsgTiles[0].SetPaddingTop(15);
@@ -334,8 +334,8 @@ namespace AppLib
 
             MsgTiles[1] = new App.Styling.CardStyle();
             MsgTiles[1].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6572));
-            MsgTiles[1].SetBorderWidth(ThemeYellowNoteResId);
-            MsgTiles[1].SetBorderColor(Resources.GetColor(ThemeYellowNoteTxtClrId));
+            MsgTiles[1].SetBackgroundResId(ThemeYellowNoteResId);
+            MsgTiles[1].SetTextColor(Resources.GetColor(ThemeYellowNoteTxtClrId));
             MsgTiles[1].SetPaddingLeft(40);
             MsgTiles[1].SetPaddingTop(40);
             MsgTiles[1].SetPaddingRight(40);
@@ -343,8 +343,8 @@ namespace AppLib
 
             MsgTiles[2] = new App.Styling.CardStyle();
             MsgTiles[2].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6596));
-            MsgTiles[2].SetBorderWidth(ThemeBlueNoteResId);
-            MsgTiles[2].SetBorderColor(Resources.GetColor(ThemeBlueNoteTxtClrId));
+            MsgTiles[2].SetBackgroundResId(ThemeBlueNoteResId);
+            MsgTiles[2].SetTextColor(Resources.GetColor(ThemeBlueNoteTxtClrId));
             MsgTiles[2].SetPaddingLeft(40);
             MsgTiles[2].SetPaddingTop(40);
             MsgTiles[2].SetPaddingRight(40);
@@ -352,8 +352,8 @@ namespace AppLib
 
             MsgTiles[3] = new App.Styling.CardStyle();
             MsgTiles[3].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6616));
-            MsgTiles[3].SetBorderWidth(ThemeGreenNoteResId);
-            MsgTiles[3].SetBorderColor(Resources.GetColor(ThemeGreenNoteTxtClrId));
+            MsgTiles[3].SetBackgroundResId(ThemeGreenNoteResId);
+            MsgTiles[3].SetTextColor(Resources.GetColor(ThemeGreenNoteTxtClrId));
             MsgTiles[3].SetPaddingLeft(40);
             MsgTiles[3].SetPaddingTop(40);
             MsgTiles[3].SetPaddingRight(40);
@@ -361,8 +361,8 @@ namespace AppLib
 
             MsgTiles[4] = new App.Styling.CardStyle();
             MsgTiles[4].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6638));
-            MsgTiles[4].SetBorderWidth(ThemeClassicBoardResId);
-            MsgTiles[4].SetBorderColor(Resources.GetColor(ThemeClassicBoardTxtClrId));
+            MsgTiles[4].SetBackgroundResId(ThemeClassicBoardResId);
+            MsgTiles[4].SetTextColor(Resources.GetColor(ThemeClassicBoardTxtClrId));
             MsgTiles[4].SetPaddingLeft(40);
             MsgTiles[4].SetPaddingTop(40);
             MsgTiles[4].SetPaddingRight(40);
@@ -370,8 +370,8 @@ namespace AppLib
 
             MsgTiles[5] = new App.Styling.CardStyle();
             MsgTiles[5].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6666));
-            MsgTiles[5].SetBorderWidth(ThemeBlackBoardResId);
-            MsgTiles[5].SetBorderColor(Android.Graphics.Color.White);
+            MsgTiles[5].SetBackgroundResId(ThemeBlackBoardResId);
+            MsgTiles[5].SetTextColor(Android.Graphics.Color.White);
             MsgTiles[5].SetPaddingLeft(40);
             MsgTiles[5].SetPaddingTop(40);
             MsgTiles[5].SetPaddingRight(40);
@@ -379,8 +379,8 @@ namespace AppLib
 
             MsgTiles[6] = new App.Styling.CardStyle();
             MsgTiles[6].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6690));
-            MsgTiles[6].SetBorderWidth(ThemeGreenBoardResId);
-            MsgTiles[6].SetBorderColor(Android.Graphics.Color.White);
+            MsgTiles[6].SetBackgroundResId(ThemeGreenBoardResId);
+            MsgTiles[6].SetTextColor(Android.Graphics.Color.White);
             MsgTiles[6].SetPaddingLeft(40);
             MsgTiles[6].SetPaddingTop(40);
             MsgTiles[6].SetPaddingRight(40);
@@ -388,9 +388,9 @@ namespace AppLib
 
             MsgTiles[7] = new App.Styling.CardStyle();
             MsgTiles[7].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6714));
-            MsgTiles[7].SetCornerRadius(3);
-            MsgTiles[7].SetBorderWidth(ThemeCorkBoardResId);
-            MsgTiles[7].SetBorderColor(Resources.GetColor(ThemeCorkBoardTxtClrId));
+            MsgTiles[7].SetTileKind(3);
+            MsgTiles[7].SetBackgroundResId(ThemeCorkBoardResId);
+            MsgTiles[7].SetTextColor(Resources.GetColor(ThemeCorkBoardTxtClrId));
             MsgTiles[7].SetPaddingLeft(40);
             MsgTiles[7].SetPaddingTop(40);
             MsgTiles[7].SetPaddingRight(40);
@@ -398,8 +398,8 @@ namespace AppLib
 
             MsgTiles[8] = new App.Styling.CardStyle();
             MsgTiles[8].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6736));
-            MsgTiles[8].SetBorderWidth(ThemeCalmIvoryResId);
-            MsgTiles[8].SetBorderColor(Resources.GetColor(ThemeCalmIvoryTxtClrId));
+            MsgTiles[8].SetBackgroundResId(ThemeCalmIvoryResId);
+            MsgTiles[8].SetTextColor(Resources.GetColor(ThemeCalmIvoryTxtClrId));
             MsgTiles[8].SetPaddingLeft(40);
             MsgTiles[8].SetPaddingTop(40);
             MsgTiles[8].SetPaddingRight(40);
@@ -407,8 +407,8 @@ namespace AppLib
 
             MsgTiles[9] = new App.Styling.CardStyle();
             MsgTiles[9].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6758));
-            MsgTiles[9].SetBorderWidth(ThemeBrightBlueResId);
-            MsgTiles[9].SetBorderColor(Resources.GetColor(ThemeBrightBlueTxtClrId));
+            MsgTiles[9].SetBackgroundResId(ThemeBrightBlueResId);
+            MsgTiles[9].SetTextColor(Resources.GetColor(ThemeBrightBlueTxtClrId));
             MsgTiles[9].SetPaddingLeft(45);
             MsgTiles[9].SetPaddingTop(45);
             MsgTiles[9].SetPaddingRight(45);
@@ -416,8 +416,8 @@ namespace AppLib
 
             MsgTiles[10] = new App.Styling.CardStyle();
             MsgTiles[10].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6782));
-            MsgTiles[10].SetBorderWidth(ThemeVintageResId);
-            MsgTiles[10].SetBorderColor(Resources.GetColor(ThemeVintageTxtClrId));
+            MsgTiles[10].SetBackgroundResId(ThemeVintageResId);
+            MsgTiles[10].SetTextColor(Resources.GetColor(ThemeVintageTxtClrId));
             MsgTiles[10].SetPaddingLeft(50);
             MsgTiles[10].SetPaddingTop(50);
             MsgTiles[10].SetPaddingRight(50);
@@ -425,8 +425,8 @@ namespace AppLib
 
             MsgTiles[11] = new App.Styling.CardStyle();
             MsgTiles[11].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6800));
-            MsgTiles[11].SetBorderWidth(ThemeAngelPinkResId);
-            MsgTiles[11].SetBorderColor(Resources.GetColor(ThemeAngelPinkTxtClrId));
+            MsgTiles[11].SetBackgroundResId(ThemeAngelPinkResId);
+            MsgTiles[11].SetTextColor(Resources.GetColor(ThemeAngelPinkTxtClrId));
             MsgTiles[11].SetPaddingLeft(40);
             MsgTiles[11].SetPaddingTop(40);
             MsgTiles[11].SetPaddingRight(40);
@@ -434,8 +434,8 @@ namespace AppLib
 
             MsgTiles[12] = new App.Styling.CardStyle();
             MsgTiles[12].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6822));
-            MsgTiles[12].SetBorderWidth(ThemeElegantStripsResId);
-            MsgTiles[12].SetBorderColor(Resources.GetColor(ThemeElegantStripsTxtClrId));
+            MsgTiles[12].SetBackgroundResId(ThemeElegantStripsResId);
+            MsgTiles[12].SetTextColor(Resources.GetColor(ThemeElegantStripsTxtClrId));
             MsgTiles[12].SetPaddingLeft(35);
             MsgTiles[12].SetPaddingTop(35);
             MsgTiles[12].SetPaddingRight(35);
@@ -443,8 +443,8 @@ namespace AppLib
 
             MsgTiles[13] = new App.Styling.CardStyle();
             MsgTiles[13].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6852));
-            MsgTiles[13].SetBorderWidth(ThemeVibrantResId);
-            MsgTiles[13].SetBorderColor(Resources.GetColor(ThemeVibrantTxtClrId));
+            MsgTiles[13].SetBackgroundResId(ThemeVibrantResId);
+            MsgTiles[13].SetTextColor(Resources.GetColor(ThemeVibrantTxtClrId));
             MsgTiles[13].SetPaddingLeft(40);
             MsgTiles[13].SetPaddingTop(40);
             MsgTiles[13].SetPaddingRight(40);
@@ -452,8 +452,8 @@ namespace AppLib
 
             MsgTiles[14] = new App.Styling.CardStyle();
             MsgTiles[14].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6870));
-            MsgTiles[14].SetBorderWidth(ThemeVividResId);
-            MsgTiles[14].SetBorderColor(Resources.GetColor(ThemeVividTxtClrId));
+            MsgTiles[14].SetBackgroundResId(ThemeVividResId);
+            MsgTiles[14].SetTextColor(Resources.GetColor(ThemeVividTxtClrId));
             MsgTiles[14].SetPaddingLeft(40);
             MsgTiles[14].SetPaddingTop(40);
             MsgTiles[14].SetPaddingRight(40);
@@ -461,9 +461,9 @@ namespace AppLib
 
             MsgTiles[15] = new App.Styling.CardStyle();
             MsgTiles[15].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6884));
-            MsgTiles[15].SetCornerRadius(3);
-            MsgTiles[15].SetBorderWidth(ThemeBrickWallResId);
-            MsgTiles[15].SetBorderColor(Resources.GetColor(ThemeBrickWallTxtClrId));
+            MsgTiles[15].SetTileKind(3);
+            MsgTiles[15].SetBackgroundResId(ThemeBrickWallResId);
+            MsgTiles[15].SetTextColor(Resources.GetColor(ThemeBrickWallTxtClrId));
             MsgTiles[15].SetPaddingLeft(40);
             MsgTiles[15].SetPaddingTop(40);
             MsgTiles[15].SetPaddingRight(40);
@@ -471,9 +471,9 @@ namespace AppLib
 
             MsgTiles[16] = new App.Styling.CardStyle();
             MsgTiles[16].SetTitle(ttkhap6fItlCkmOJ4w.EXokVoh79jkm8LCy3A.xXnHeYExGd(6906));
-            MsgTiles[16].SetCornerRadius(3);
-            MsgTiles[16].SetBorderWidth(ThemeRedLeatherResId);
-            MsgTiles[16].SetBorderColor(Resources.GetColor(ThemeRedLeatherTxtClrId));
+            MsgTiles[16].SetTileKind(3);
+            MsgTiles[16].SetBackgroundResId(ThemeRedLeatherResId);
+            MsgTiles[16].SetTextColor(Resources.GetColor(ThemeRedLeatherTxtClrId));
             MsgTiles[16].SetPaddingLeft(40);
             MsgTiles[16].SetPaddingTop(40);
             MsgTiles[16].SetPaddingRight(40);
@@ -685,7 +685,7 @@ namespace AppLib
             bool result = false;
 
             TextPaint paint = new TextPaint();
-            paint.Color = tile.GetBorderColor();
+            paint.Color = tile.GetTextColor();
             paint.TextSize = (float)fontSize;
             paint.TextAlign = Paint.Align.Left;
             paint.AntiAlias = true;
@@ -718,27 +718,27 @@ namespace AppLib
                     // Fixing the density at 160 keeps drawing sizes in raw pixels whatever the
                     // device's screen density.
                     canvas.Density = 160;
-                    // Background drawing depends on the tile's GetCornerRadius value. With 2 the canvas
+                    // Background drawing depends on the tile's GetTileKind value. With 2 the canvas
                     // is filled with a flat colour. With 1 a nine-patch is stretched to the full
                     // image. With 3 the border colour is painted first, then the bitmap is tiled
                     // inside a 7-pixel inset, so the border shows as a frame. Any other value
                     // draws no background.
-                    if (tile.GetCornerRadius() == 2)
+                    if (tile.GetTileKind() == 2)
                     {
                         canvas.DrawColor(tile.GetBackgroundColor());
                     }
-                    else if (tile.GetCornerRadius() == 1)
+                    else if (tile.GetTileKind() == 1)
                     {
-                        using (NinePatchDrawable background = (NinePatchDrawable)Resources.GetDrawable(tile.GetBorderWidth()))
+                        using (NinePatchDrawable background = (NinePatchDrawable)Resources.GetDrawable(tile.GetBackgroundResId()))
                         {
                             background.SetBounds(0, 0, imgWidth, imgHeight);
                             background.Draw(canvas);
                         }
                     }
-                    else if (tile.GetCornerRadius() == 3)
+                    else if (tile.GetTileKind() == 3)
                     {
                         canvas.DrawColor(TipTileBorderColor);
-                        using (BitmapDrawable background = (BitmapDrawable)Resources.GetDrawable(tile.GetBorderWidth()))
+                        using (BitmapDrawable background = (BitmapDrawable)Resources.GetDrawable(tile.GetBackgroundResId()))
                         {
                             background.SetBounds(7, 7, imgWidth - 7, imgHeight - 7);
                             background.SetTileModeXY(Shader.TileMode.Repeat, Shader.TileMode.Repeat);

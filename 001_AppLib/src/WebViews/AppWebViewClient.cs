@@ -16,15 +16,15 @@ namespace AppLib.WebViews {
 		public OnPageStart PageStart;
 		public OnPageFinish PageFinish;
 		public AppWebFragment WebFragment;
-		string value1;
-		string value2;
-		string value3;
-		string value4;
+		string appUrl;
+		string secUrl;
+		string defDownloadFileName;
+		string fileDownloadTitle;
 		List<string> allowedUrlPrefixes;
-		public string Value1 { get { return value1; } set { value1 = value; } }
-		public string Value2 { get { return value2; } set { value2 = value; } }
-		public string Value3 { get { return value3; } set { value3 = value; } }
-		public string Value4 { get { return value4; } set { value4 = value; } }
+		public string AppUrl { get { return appUrl; } set { appUrl = value; } }
+		public string SecUrl { get { return secUrl; } set { secUrl = value; } }
+		public string DefDownloadFileName { get { return defDownloadFileName; } set { defDownloadFileName = value; } }
+		public string FileDownloadTitle { get { return fileDownloadTitle; } set { fileDownloadTitle = value; } }
 		public List<string> AllowedUrlPrefixes { get { return allowedUrlPrefixes; } set { allowedUrlPrefixes = value; } }
 
 		public AppWebViewClient(SystemWebViewEngine engine, AppWebFragment fragment)

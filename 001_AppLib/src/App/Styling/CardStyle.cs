@@ -7,22 +7,22 @@ namespace App.Styling
     /// </summary>
     internal class CardStyle
     {
-        int cornerRadius;
+        int tileKind;
         string title;
-        int borderWidth;
+        int backgroundResId;
         int paddingLeft;
         int paddingTop;
         int paddingRight;
         int paddingBottom;
         Color backgroundColor;
-        Color borderColor;
+        Color textColor;
 
-        public int GetCornerRadius() { return this.cornerRadius;}
-        public void SetCornerRadius(int e) { this.cornerRadius = e; }
+        public int GetTileKind() { return this.tileKind;}
+        public void SetTileKind(int e) { this.tileKind = e; }
         public string GetTitle() { return this.title; }
         public void SetTitle(string e) { this.title = e; }
-        public int GetBorderWidth() { return this.borderWidth; }
-        public void SetBorderWidth(int e) { this.borderWidth = e; }
+        public int GetBackgroundResId() { return this.backgroundResId; }
+        public void SetBackgroundResId(int e) { this.backgroundResId = e; }
         public int GetPaddingLeft() { return this.paddingLeft; }
         public void SetPaddingLeft(int e) { this.paddingLeft = e; }
         public int GetPaddingTop() { return this.paddingTop; }
@@ -33,8 +33,8 @@ namespace App.Styling
         public void SetPaddingBottom(int e) { this.paddingBottom = e; }
         public Color GetBackgroundColor() { return this.backgroundColor; }
         public void SetBackgroundColor(Color e) { this.backgroundColor = e; }
-        public Color GetBorderColor() { return this.borderColor; }
-        public void SetBorderColor(Color e) { this.borderColor = e; }
+        public Color GetTextColor() { return this.textColor; }
+        public void SetTextColor(Color e) { this.textColor = e; }
 
         /// <summary>
         /// Total side padding the layout reserves across the card, e.g. left 8 and right 12 give
@@ -48,9 +48,9 @@ namespace App.Styling
 
         public CardStyle()
         {
-            // Only the corner radius gets a default; widths and paddings start at 0, the title at
-            // null and both colours at default(Color).
-            SetCornerRadius(1);
+            // Only the tile kind gets a default (1, a nine-patch); the background id and paddings
+            // start at 0, the title at null and both colours at default(Color).
+            SetTileKind(1);
         }
     }
 }
