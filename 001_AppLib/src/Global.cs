@@ -187,17 +187,10 @@ namespace AppLib
                     if (width > height)
                     {
                         int tempWidth = width;
-                        while (true)
+                        while ((tempWidth / 2) > 1000f)
                         {
-                            if ((tempWidth / 2) > 1000f)
-                            {
-                                tempWidth /= 2;
-                                sampleSize *= 2;
-                            }
-                            else
-                            {
-                                break;
-                            }
+                            tempWidth /= 2;
+                            sampleSize *= 2;
                         }
 
                         scale = Math.Min(1f, 1000f / (float)tempWidth);
@@ -205,17 +198,10 @@ namespace AppLib
                     else
                     {
                         int tempHeight = height;
-                        while (true)
+                        while ((tempHeight / 2) > 750f)
                         {
-                            if ((tempHeight / 2) > 750f)
-                            {
-                                tempHeight /= 2;
-                                sampleSize *= 2;
-                            }
-                            else
-                            {
-                                break;
-                            }
+                            tempHeight /= 2;
+                            sampleSize *= 2;
                         }
 
                         scale = Math.Min(1f, 750f / (float)tempHeight);
@@ -357,31 +343,26 @@ namespace AppLib
             {
                 Bitmap source = BitmapFactory.DecodeFile(path);
 
-                while (true)
+                if (source != null)
                 {
-                    if (source != null)
+                    var screenSize = Android.App.Application.Context.Resources.DisplayMetrics;
+                    float size = (screenSize.WidthPixels < screenSize.HeightPixels) ? (screenSize.WidthPixels / 2) : (screenSize.HeightPixels / 2);
+                    float pixelRatio = (source.Width > source.Height) ? (float)source.Width / size : (float)source.Height / size;
+
+                    int newHeight = (int)((float)source.Width / pixelRatio);
+                    int newWidth = (int)((float)source.Height / pixelRatio);
+
+                    Bitmap scaled = null;
+
+                    if (newHeight > 0 && newWidth > 0)
                     {
-                        var screenSize = Android.App.Application.Context.Resources.DisplayMetrics;
-                        float size = (screenSize.WidthPixels < screenSize.HeightPixels) ? (screenSize.WidthPixels / 2) : (screenSize.HeightPixels / 2);
-                        float pixelRatio = (source.Width > source.Height) ? (float)source.Width / size : (float)source.Height / size;
-
-                        int newHeight = (int)((float)source.Width / pixelRatio);
-                        int newWidth = (int)((float)source.Height / pixelRatio);
-
-                        Bitmap scaled = null;
-
-                        if (newHeight > 0 && newWidth > 0)
-                        {
-                            scaled = Bitmap.CreateScaledBitmap(source, newHeight, newWidth, true);
-                        }
-
-                        source.Recycle();
-                        source.Dispose();
-
-                        return scaled;
+                        scaled = Bitmap.CreateScaledBitmap(source, newHeight, newWidth, true);
                     }
 
-                    break;
+                    source.Recycle();
+                    source.Dispose();
+
+                    return scaled;
                 }
             }
             catch { }
@@ -425,97 +406,92 @@ namespace AppLib
                 string localFilePathEx = Path.Combine(localFilePath, localFileName);
                 string localTnFilePathEx = string.Empty;
 
-                while (true)
+                var matrix = new Matrix();
+                matrix.SetRotate(angle);
+
+                Bitmap tempBitmap = BitmapFactory.DecodeFile(localFilePathEx);
+
+                if (tempBitmap == null)
                 {
-                    var matrix = new Matrix();
-                    matrix.SetRotate(angle);
+                    return false;
+                }
 
-                    Bitmap tempBitmap = BitmapFactory.DecodeFile(localFilePathEx);
+                Bitmap rotatedBitmap = Bitmap.CreateBitmap(tempBitmap, 0, 0, tempBitmap.Width, tempBitmap.Height, matrix, false);
 
-                    if (tempBitmap == null)
+                if (rotatedBitmap != null)
+                {
+                    string targetPath = localFilePathEx;
+
+                    bool changeFileName = false;
+
+                    string extension = Path.GetExtension(localFilePathEx);
+                    extension = string.IsNullOrEmpty(extension) ? string.Empty : extension.ToLower();
+
+                    if (extension.ToLower() != ".png")
                     {
-                        break;
+                        localTnFilePathEx = Path.Combine(localTnFilePath, localFileName);
+
+                        changeFileName = true;
+
+                        int pos = localFileName.LastIndexOf(FileSuffix, StringComparison.OrdinalIgnoreCase);
+
+                        if (pos != -1)
+                        {
+                            localFileName = localFileName.Substring(0, pos);
+                        }
+
+                        localFileName += ".png";
+
+                        targetPath = Path.Combine(localFilePath, localFileName);
                     }
 
-                    Bitmap rotatedBitmap = Bitmap.CreateBitmap(tempBitmap, 0, 0, tempBitmap.Width, tempBitmap.Height, matrix, false);
-
-                    if (rotatedBitmap != null)
+                    using (FileStream stream = new FileStream(targetPath, FileMode.Create))
                     {
-                        string targetPath = localFilePathEx;
-
-                        bool changeFileName = false;
-
-                        string extension = Path.GetExtension(localFilePathEx);
-                        extension = string.IsNullOrEmpty(extension) ? string.Empty : extension.ToLower();
-
-                        if (extension.ToLower() != ".png")
-                        {
-                            localTnFilePathEx = Path.Combine(localTnFilePath, localFileName);
-
-                            changeFileName = true;
-
-                            int pos = localFileName.LastIndexOf(FileSuffix, StringComparison.OrdinalIgnoreCase);
-
-                            if (pos != -1)
-                            {
-                                localFileName = localFileName.Substring(0, pos);
-                            }
-
-                            localFileName += ".png";
-
-                            targetPath = Path.Combine(localFilePath, localFileName);
-                        }
-
-                        using (FileStream stream = new FileStream(targetPath, FileMode.Create))
-                        {
-                            rotatedBitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
-                            stream.Flush();
-                            stream.Close();
-                        }
-
-                        Bitmap thumbnail = DecodeBitmap(targetPath);
-
-                        if (thumbnail != null)
-                        {
-                            CompressBitmapToFileEx(thumbnail, Path.Combine(localTnFilePath, localFileName), Bitmap.CompressFormat.Jpeg, 80);
-                            thumbnail.Dispose();
-                        }
-
-                        tempBitmap.Dispose();
-                        rotatedBitmap.Dispose();
-
-                        if (changeFileName)
-                        {
-                            Post post = dal.GetItem<Post>(postId);
-
-                            post.LocalImageFileName = localFileName;
-
-                            if (!string.IsNullOrEmpty(post.FileExtension))
-                            {
-                                post.FileExtension = ".png";
-                            }
-
-                            post.FileSizeText = Global.GetFileSizeText(targetPath);
-
-                            dal.SaveItem(post);
-
-                            if (File.Exists(localFilePathEx))
-                            {
-                                File.Delete(localFilePathEx);
-                            }
-
-                            if (File.Exists(localTnFilePathEx))
-                            {
-                                File.Delete(localTnFilePathEx);
-                            }
-
-                            changedFileName = localFileName;
-                        }
-
-                        return true;
+                        rotatedBitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
+                        stream.Flush();
+                        stream.Close();
                     }
 
-                    break;
+                    Bitmap thumbnail = DecodeBitmap(targetPath);
+
+                    if (thumbnail != null)
+                    {
+                        CompressBitmapToFileEx(thumbnail, Path.Combine(localTnFilePath, localFileName), Bitmap.CompressFormat.Jpeg, 80);
+                        thumbnail.Dispose();
+                    }
+
+                    tempBitmap.Dispose();
+                    rotatedBitmap.Dispose();
+
+                    if (changeFileName)
+                    {
+                        Post post = dal.GetItem<Post>(postId);
+
+                        post.LocalImageFileName = localFileName;
+
+                        if (!string.IsNullOrEmpty(post.FileExtension))
+                        {
+                            post.FileExtension = ".png";
+                        }
+
+                        post.FileSizeText = Global.GetFileSizeText(targetPath);
+
+                        dal.SaveItem(post);
+
+                        if (File.Exists(localFilePathEx))
+                        {
+                            File.Delete(localFilePathEx);
+                        }
+
+                        if (File.Exists(localTnFilePathEx))
+                        {
+                            File.Delete(localTnFilePathEx);
+                        }
+
+                        changedFileName = localFileName;
+                    }
+
+                    return true;
                 }
             }
             catch { }
@@ -529,36 +505,31 @@ namespace AppLib
             {
                 string localFilePathEx = Path.Combine(localFilePath, localFileName);
 
-                while (true)
+                var matrix = new Matrix();
+                matrix.SetRotate(angle);
+
+                Bitmap tempBitmap = BitmapFactory.DecodeFile(localFilePathEx);
+
+                if (tempBitmap == null)
                 {
-                    var matrix = new Matrix();
-                    matrix.SetRotate(angle);
+                    return false;
+                }
 
-                    Bitmap tempBitmap = BitmapFactory.DecodeFile(localFilePathEx);
+                Bitmap rotatedBitmap = Bitmap.CreateBitmap(tempBitmap, 0, 0, tempBitmap.Width, tempBitmap.Height, matrix, false);
 
-                    if (tempBitmap == null)
+                if (rotatedBitmap != null)
+                {
+                    using (FileStream stream = new FileStream(localFilePathEx, FileMode.Create))
                     {
-                        break;
+                        rotatedBitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
+                        stream.Flush();
+                        stream.Close();
                     }
 
-                    Bitmap rotatedBitmap = Bitmap.CreateBitmap(tempBitmap, 0, 0, tempBitmap.Width, tempBitmap.Height, matrix, false);
+                    tempBitmap.Dispose();
+                    rotatedBitmap.Dispose();
 
-                    if (rotatedBitmap != null)
-                    {
-                        using (FileStream stream = new FileStream(localFilePathEx, FileMode.Create))
-                        {
-                            rotatedBitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
-                            stream.Flush();
-                            stream.Close();
-                        }
-
-                        tempBitmap.Dispose();
-                        rotatedBitmap.Dispose();
-
-                        return true;
-                    }
-
-                    break;
+                    return true;
                 }
             }
             catch { }
