@@ -44,7 +44,7 @@ namespace AppLib
             {
                 // With no connection, InternetChangeBCReceiver is enabled, so a later network
                 // change can start the sync again.
-                if (Global.GetInternetConnectionType() == 0)
+                if (Global.GetInternetConnectionType() == (int)Enums.ConnectionMode.None)
                 {
                     if (intent.GetStringExtra(Constants.KEY_REASON) == Constants.VAL_BOOTSTRAP)
                     {
@@ -75,7 +75,7 @@ namespace AppLib
                 {
                     if (ServiceCommand == Constants.SYNC_KEY)
                     {
-                        if (Global.GetInternetConnectionType() == 0)
+                        if (Global.GetInternetConnectionType() == (int)Enums.ConnectionMode.None)
                         {
                             var receiver = new Android.Content.ComponentName(Android.App.Application.Context, Java.Lang.Class.FromType(typeof(InternetChangeBCReceiver)));
                             PackageManager.SetComponentEnabledSetting(receiver, ComponentEnabledState.Enabled, ComponentEnableOption.DontKillApp);
@@ -338,19 +338,19 @@ namespace AppLib
 			if (!string.IsNullOrEmpty(pubiToken))
             {
                 var publicUrl = publicSource + Constants.URL_INDEX_TOKEN_PARAM + pubiToken + Constants.VAL_KEY_SUFFIX;
-                var sx = GetUpdates(publicUrl, mAppState.WebRequestSyncService, false);
-                if (string.IsNullOrEmpty(sx))
+                var publicToken = GetUpdates(publicUrl, mAppState.WebRequestSyncService, false);
+                if (string.IsNullOrEmpty(publicToken))
 				{
 					return 2;
 				}
-                if (sx == Constants.VAL_SYNC_NOT_AUTH)
+                if (publicToken == Constants.VAL_SYNC_NOT_AUTH)
                 {
                     return 1;
                 }
 
                 try
                 {
-                    var updates = JsonValue.Parse(sx).Get("updates").AsArray();
+                    var updates = JsonValue.Parse(publicToken).Get("updates").AsArray();
                     var count = updates.Count;
                     available = true;
                     for (int i = 0; i < count; i++)
